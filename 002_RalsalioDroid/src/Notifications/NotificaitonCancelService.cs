@@ -1,0 +1,18 @@
+using Android.App;
+using AndroidX.Core.App;
+using Ralsalio.Interfaces;
+
+namespace Ralsalio.Droid.Notifications
+{
+    /// <summary>
+    /// Removes every notification this app has posted, not only chat ones.
+    /// </summary>
+    public class NotificaitonCancelService : INotificaitonCancel
+    {
+        public void CancelAllNotifications()
+        {
+            var notificationManager = NotificationManagerCompat.From(Android.App.Application.Context);
+            notificationManager.CancelAll();
+        }
+    }
+}
