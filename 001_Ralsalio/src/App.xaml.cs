@@ -1,6 +1,7 @@
 using System;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Ralsalio.Data;
 using System.Threading.Tasks;
 using Xamarin.Essentials;

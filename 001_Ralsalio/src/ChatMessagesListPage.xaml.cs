@@ -14,6 +14,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Page = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 namespace Ralsalio
 {

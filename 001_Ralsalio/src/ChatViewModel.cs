@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Ralsalio.Interfaces;
 using Ralsalio.Interfaces.Chat;
 using Ralsalio.Models;
-using Ralsalio.Resources;
 using Ralsalio.Services;
 using Xamarin.Forms;
 

@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Ralsalio {
-	[XamlFilePath ("Views/Theme/CommonViewsPage.xaml")]
 	public partial class CommonViewsPage : ContentPage {
 		/// <summary>
 		/// Page only loads its XAML layout; it has no code-behind logic.

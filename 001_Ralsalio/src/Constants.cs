@@ -22,10 +22,11 @@ namespace Ralsalio {
         public static string AuthorityPasswordReset = AuthorityBase + PolicyResetPassword; // You can replace your policy here.
 
         public static readonly string URLScheme = @"com.ralsalio";
-        public static readonly string RedirectUri = URLScheme + "://auth";
+        public static string RedirectUri = URLScheme + "://auth";
 
-        public static readonly string ProfileImagePath = "https://storage.sample-tenant.example/profileimages/";
-        public static readonly string ConversationImagePath = "https://storage.sample-tenant.example/conversationimages/";
+        public static string ProfileImagePath = "https://storage.sample-tenant.example/profileimages/";
+        public static string ConversationImagePath = "https://storage.sample-tenant.example/conversationimages/";
+        public static string StorageConnectionString = "DefaultEndpointsProtocol=https;AccountName=examplestorageaccount;AccountKey=YOUR_STORAGE_ACCOUNT_KEY;EndpointSuffix=core.windows.net";
 
         // used for locating the share cache for keychain in iOS
         public static string IOSKeyChainGroup = @"com.microsoft.adalcache";

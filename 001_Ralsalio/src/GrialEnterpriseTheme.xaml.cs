@@ -1,4 +1,3 @@
-using UXDivers.Artina.Shared.Base;
 using Xamarin.Forms;
 
 namespace Ralsalio

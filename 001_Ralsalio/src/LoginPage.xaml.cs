@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
-using FFImageLoading;
 using FFImageLoading.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -16,14 +15,12 @@ using Ralsalio.Helpers;
 using Ralsalio.Services.Analytics;
 using Ralsalio.Interfaces;
 using Ralsalio.Views.Common;
-using Ralsalio.Wrappers;
 using Ralsalio.Services.Logging;
 using Microsoft.AppCenter.Analytics;
 using UXDivers.Artina.Shared;
 
 namespace Ralsalio
 {
-    [XamlFilePath("Views/Logins/LoginPage.xaml")]
     public partial class LoginPage : ContentPage
     {
         private Stream _profileImageStream;
@@ -200,7 +197,7 @@ namespace Ralsalio
                             else
                             {
                                 labelCannotAuthorize.Text = "Password reset failed";
-                                ErrorLoggingService.LogError(msEx);
+                                ErrorLoggingService.LogError(msEx2);
                                 ToggleAuthenticationFlag(false);
                             }
                         }

@@ -10,6 +10,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using NavigationPage = Xamarin.Forms.NavigationPage;
+using ListView = Xamarin.Forms.ListView;
 
 namespace Ralsalio {
 	[XamlCompilation(XamlCompilationOptions.Compile)]

@@ -5,8 +5,6 @@ using System.Runtime.CompilerServices;
 using SQLite;
 using Xamarin.Essentials;
 using FFImageLoading.Forms;
-using FFImageLoading.Extensions;
-using static Ralsalio.Enums;
 
 //View
 namespace Ralsalio

@@ -1,5 +1,4 @@
 using Plugin.Media;
-using Ralsalio.Messages;
 using Ralsalio.Models;
 using Ralsalio.Services;
 using UXDivers.Artina.Shared;

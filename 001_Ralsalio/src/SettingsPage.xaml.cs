@@ -2,8 +2,6 @@ using System;
 using FFImageLoading.Forms;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using Ralsalio.Enums;
-using Ralsalio.Extensions;
 using Ralsalio.Helpers;
 using Ralsalio.Resx;
 using Ralsalio.Models;

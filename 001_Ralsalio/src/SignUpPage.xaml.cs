@@ -3,12 +3,10 @@ using System;
 using Ralsalio.IoC;
 using Ralsalio.Models;
 using Ralsalio.Interfaces;
-using Ralsalio.Services.Navigation;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Autofac;
-using Ralsalio.Utils;
 
 namespace Ralsalio
 {

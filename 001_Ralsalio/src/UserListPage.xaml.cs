@@ -85,6 +85,7 @@ namespace Ralsalio
             });
 
             ((UserListViewModel)BindingContext).PropertyChanged += DashboardWithImagesPage_PropertyChanged;
+            DeviceDisplay.MainDisplayInfoChanged += UpdateUserListItemsLayout;
 
         }
 

@@ -24,7 +24,7 @@ namespace Ralsalio.Services
         private static CloudBlobContainer GetContainer(string containerName)
         {
             var storageAccount = CreateStorageAccountFromConnectionString(
-                "DefaultEndpointsProtocol=https;AccountName=examplestorageaccount;AccountKey=YOUR_STORAGE_ACCOUNT_KEY;EndpointSuffix=core.windows.net");
+                Constants.StorageConnectionString);
             var container = storageAccount.CreateCloudBlobClient().GetContainerReference(containerName);
             return container;
         }

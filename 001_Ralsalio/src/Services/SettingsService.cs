@@ -108,7 +108,7 @@ namespace Ralsalio.Services
             // rather than any earlier choice.
             settings.IsMetricSystemUsed = currentRegion.IsMetric;
             Xamarin.Forms.Application.Current.Properties["AppSettings"] = JsonConvert.SerializeObject(settings);
-            Analytics.TrackEvent("Region Detected", new System.Collections.Generic.Dictionary<string, string>
+            Microsoft.AppCenter.Analytics.Analytics.TrackEvent("Region Detected", new System.Collections.Generic.Dictionary<string, string>
                 {
                     { "Region", currentRegion.Name },
                     { "IsMetric", currentRegion.IsMetric.ToString()}

@@ -144,7 +144,9 @@ namespace Ralsalio.ViewModels
         private string GetDistanceText(double distance, bool isMetricSystemUsed)
         {
             // Rounds to whole units before choosing the unit. For example, 2.4 gives "2 miles
-            // away" or "2 kilometers away".
+            // away" or "2 kilometers away". Under one unit the unrounded value is converted to
+            // feet or meters, so 0.5 miles gives "2640 feet away".
+            var rawDistance = distance;
             distance = Math.Round(distance, 0);
             string unit = string.Empty;
 
@@ -154,7 +156,7 @@ namespace Ralsalio.ViewModels
             {
                 if (distance < 1)
                 {
-                    distance = distance / 5280;
+                    distance = Math.Round(rawDistance * 5280, 0);
                     unit = distance > 1 || distance == 0 ? "feet" : "foot";
                 }
                 else if (distance == 1)
@@ -171,7 +173,7 @@ namespace Ralsalio.ViewModels
 
             if (distance < 1)
             {
-                distance = distance / 1000;
+                distance = Math.Round(rawDistance * 1000, 0);
                 unit = distance > 1 || distance == 0 ? "meters" : "meter";
             }
             else if (distance == 1)
