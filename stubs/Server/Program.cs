@@ -33,8 +33,9 @@ public static class ServerHost
                     o.UseHttps(X509Certificate2.CreateFromPemFile(certFile, keyFile)));
         });
 
-        var app = builder.Build();
         var state = new State();
+        builder.Services.AddSingleton(state);
+        var app = builder.Build();
         SignInService.Map(app, state);
         Backend.Map(app, state);
         ChatHub.Map(app, state);
