@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using Ralsalio.Helpers;
 using Ralsalio.Droid;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(FileHelper))]
 
 namespace Ralsalio.Droid
 {

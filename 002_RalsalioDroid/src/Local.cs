@@ -17,6 +17,8 @@ using UXDivers.Effects;
 using Xamarin.Forms.Platform.Android;
 using Ralsalio;
 
+[assembly: Dependency(typeof(Local))]
+
 namespace Ralsalio.Droid
 {
 	/// <summary>

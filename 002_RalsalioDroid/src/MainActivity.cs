@@ -162,10 +162,27 @@ namespace Ralsalio.Droid
             return await AzureNotificationHubService.RegisterAsync(RalsalioManager.DefaultManager.CurrentClient.GetPush(), Settings.FCMToken);
         }
 
+        /// <summary>
+        /// Waits for the async registration, which runs on the thread pool so its awaits never need
+        /// the waiting thread.
+        /// </summary>
+        public bool RegisterForNotifications()
+        {
+            return System.Threading.Tasks.Task.Run(() => RegisterForNotificationsAsync()).Result;
+        }
+
 
         public async System.Threading.Tasks.Task<bool> UnregisterForNotificationsAsync()
         {
             return await AzureNotificationHubService.UnregisterAsync(RalsalioManager.DefaultManager.CurrentClient.GetPush());
+        }
+
+        /// <summary>
+        /// Waits for the async unregistration, run on the thread pool like RegisterForNotifications.
+        /// </summary>
+        public bool UnregisterForNotifications()
+        {
+            return System.Threading.Tasks.Task.Run(() => UnregisterForNotificationsAsync()).Result;
         }
 
         /// <summary>

@@ -181,6 +181,8 @@ namespace Ralsalio.Droid {
             
             public const int abc_vector_test = 2131165275;
             
+            public const int app_logo = 2131165626;
+            
             public const int avd_hide_password = 2131165276;
             
             public const int avd_show_password = 2131165277;
@@ -841,6 +843,8 @@ namespace Ralsalio.Droid {
             
             public const int notification_bg_normal_pressed = 2131165605;
             
+            public const int notification_icon = 2131165628;
+            
             public const int notification_icon_background = 2131165606;
             
             public const int notification_template_icon_bg = 2131165607;
@@ -848,6 +852,8 @@ namespace Ralsalio.Droid {
             public const int notification_template_icon_low_bg = 2131165608;
             
             public const int notification_tile_bg = 2131165609;
+            
+            public const int NotificationLogo = 2131165627;
             
             public const int notify_panel_notification_icon_bg = 2131165610;
             
@@ -875,6 +881,8 @@ namespace Ralsalio.Droid {
             
             public const int status_bar_gradient = 2131165622;
             
+            public const int tendrils_logo = 2131165629;
+            
             public const int test_custom_background = 2131165623;
             
             public const int tooltip_frame_dark = 2131165624;
@@ -886,6 +894,32 @@ namespace Ralsalio.Droid {
             }
             
             private Drawable() {
+            }
+        }
+        
+        public class Layout {
+            public const int Tabbar = 2131427328;
+            
+            public const int Toolbar = 2131427329;
+            
+            static Layout() {
+                Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Layout() {
+            }
+        }
+        
+        public class Style {
+            public const int MainTheme = 2131623936;
+            
+            public const int Theme_Splash = 2131623937;
+            
+            static Style() {
+                Android.Runtime.ResourceIdManager.UpdateIdValues();
+            }
+            
+            private Style() {
             }
         }
     }

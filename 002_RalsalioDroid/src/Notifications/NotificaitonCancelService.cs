@@ -1,6 +1,10 @@
 using Android.App;
 using AndroidX.Core.App;
 using Ralsalio.Interfaces;
+using Ralsalio.Droid.Notifications;
+using Xamarin.Forms;
+
+[assembly: Dependency(typeof(NotificaitonCancelService))]
 
 namespace Ralsalio.Droid.Notifications
 {
