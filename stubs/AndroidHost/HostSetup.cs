@@ -40,7 +40,7 @@ namespace Ralsalio.AndroidHost
         /// Android does, and lets FCM hand the app its device token. pageAppeared is called on the main
         /// thread for each page that comes on screen.
         /// </summary>
-        public static MainActivity Start(Action<Page> pageAppeared = null)
+        public static MainActivity Start(Action<Page> pageAppeared = null, Action<object> dialogShown = null)
         {
             ApplySettings();
             Activity = OnMainThread(() =>
@@ -49,6 +49,8 @@ namespace Ralsalio.AndroidHost
                 var activity = new MainActivity();
                 if (pageAppeared != null)
                     activity.PageAppeared += (sender, page) => pageAppeared(page);
+                if (dialogShown != null)
+                    activity.DialogShown += (sender, dialog) => dialogShown(dialog);
                 Instrumentation.CallActivityOnCreate(activity, null);
                 return activity;
             });
@@ -56,9 +58,11 @@ namespace Ralsalio.AndroidHost
             return Activity;
         }
 
-        /// <summary>Runs the work on the main thread after the work queued there, and waits for its result.</summary>
+        /// <summary>Runs the work on the main thread after the work queued there (at once when called there), and waits for its result.</summary>
         public static T OnMainThread<T>(Func<T> work)
         {
+            if (Looper.MainLooper.IsCurrentThread)
+                return work();
             var done = new TaskCompletionSource<T>();
             Looper.MainLooper.Post(() =>
             {
@@ -84,6 +88,12 @@ namespace Ralsalio.AndroidHost
         public static Page PageOnScreen => OnMainThread(() => Activity.PagesOnScreen.LastOrDefault());
 
         public static IReadOnlyList<Page> PagesOnScreen => OnMainThread(() => Activity.PagesOnScreen.ToList());
+
+        /// <summary>The alerts and action sheets on screen, oldest first.</summary>
+        public static IReadOnlyList<object> Dialogs => OnMainThread(() => Activity.DialogsOnScreen.ToList());
+
+        /// <summary>The person taps a button of the oldest alert or action sheet on screen.</summary>
+        public static void Answer(string button) => OnMainThread(() => Activity.Answer(button));
 
         public static IReadOnlyList<Notification> Notifications => NotificationManager.FromContext(Android.App.Application.Context).ActiveNotifications;
 

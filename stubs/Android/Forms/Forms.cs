@@ -93,7 +93,8 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Nothing is drawn, so no view has a native size.</summary>
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("the app uses no isolated storage");
+        /// <summary>Image caches (UriImageSource) keep their files in the files folder's cache.</summary>
+        public IIsolatedStorageFile GetUserStoreForApplication() => new CacheFolder();
 
         public void OpenUriAction(Uri uri) => throw new NotSupportedException("the app opens no URI through Xamarin.Forms");
 
@@ -132,6 +133,25 @@ namespace Xamarin.Forms.Platform.Android
             SendSignals(-1);
             Tick(current);
         }, TimeSpan.FromMilliseconds(16));
+    }
+
+    /// <summary>The app's cache folder, in the files folder.</summary>
+    sealed class CacheFolder : IIsolatedStorageFile
+    {
+        static string Full(string path) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "cache", path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+            Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
     }
 
     sealed class SystemResourcesProvider : ISystemResourcesProvider

@@ -4,7 +4,8 @@
 // detail, with the flyout while presented, of a FlyoutPage). Whenever one of these changes it sends
 // Disappearing to the pages that leave the screen and Appearing to those that come on it. For a view on a
 // page on screen whose type has an [assembly: ExportRenderer], it creates that renderer and hands it the
-// view; no other view gets a renderer. Pausing the activity sends the application Sleep, resuming Resume.
+// view; no other view gets a renderer. Alerts and action sheets stay on screen until the person answers
+// them (Answer). Pausing the activity sends the application Sleep, resuming Resume.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -33,12 +34,37 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Raised on the main thread for each page that comes on screen, after its Appearing.</summary>
         public event EventHandler<Page> PageAppeared;
 
+        /// <summary>The alerts and action sheets on screen (AlertArguments, ActionSheetArguments), oldest first.</summary>
+        public List<object> DialogsOnScreen { get; } = new List<object>();
+
+        /// <summary>Raised on the main thread for each alert or action sheet that comes on screen.</summary>
+        public event EventHandler<object> DialogShown;
+
+        /// <summary>The person taps a button of the oldest dialog on screen: an alert's accept or cancel text, or an action sheet's button.</summary>
+        public void Answer(string button)
+        {
+            var dialog = DialogsOnScreen[0];
+            DialogsOnScreen.RemoveAt(0);
+            if (dialog is AlertArguments alert)
+                alert.SetResult(button == alert.Accept);
+            else
+                ((ActionSheetArguments)dialog).SetResult(button);
+        }
+
+        void ShowDialog(object dialog)
+        {
+            DialogsOnScreen.Add(dialog);
+            DialogShown?.Invoke(this, dialog);
+        }
+
         protected void LoadApplication(Application application)
         {
             this.application = Application.Current = application;
             application.PropertyChanged += OnScreenPropertyChanged;
             application.ModalPushed += (sender, e) => Refresh();
             application.ModalPopped += (sender, e) => Refresh();
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => ShowDialog(alert));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, sheet) => ShowDialog(sheet));
             application.SendStart();
             // Modal pages pushed before the activity showed MainPage are pushed over it after.
             ShowPages(application.MainPage);
@@ -87,9 +113,12 @@ namespace Xamarin.Forms.Platform.Android
                 page.DescendantAdded -= OnDescendantAdded;
                 page.SendDisappearing();
             }
+            // Xamarin.Forms hands Appearing on to a container's current page, whose Appearing may change
+            // what is on screen, so every page that comes is watched before any appears.
+            foreach (var page in came)
+                page.PropertyChanged += OnScreenPropertyChanged;
             foreach (var page in came)
             {
-                page.PropertyChanged += OnScreenPropertyChanged;
                 page.SendAppearing();
                 if (!(page is IPageContainer<Page> || page is FlyoutPage))
                 {
