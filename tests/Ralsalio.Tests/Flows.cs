@@ -1,6 +1,8 @@
 // The steps that many tests share, done as a person does them at the screen.
 using System;
 using System.IO;
+using System.Linq;
+using Ralsalio.AndroidHost;
 using Ralsalio.Helpers;
 using Ralsalio.Resx;
 using Ralsalio.Views.Logins;
@@ -57,6 +59,13 @@ namespace Ralsalio.Tests
             Ui.Click(Ui.Named<Button>(page, "acceptButton"));
             Ui.OnScreen<UserListPage>(60);
             return Settings.UserId;
+        }
+
+        /// <summary>Whoever is signed in logs out, so that LoginPage is on screen.</summary>
+        public static void SignedOut()
+        {
+            if (!(Ui.Run(() => HostSetup.Activity.PagesOnScreen.LastOrDefault()) is LoginPage))
+                Logout();
         }
 
         /// <summary>Logs out through the main menu's LogoutPage; LoginPage shows.</summary>

@@ -15,8 +15,7 @@ namespace Ralsalio.Tests
         [Fact]
         public void SignUpShowsTabs()
         {
-            if (!(Ui.Run(() => HostSetup.Activity.PagesOnScreen.Last()) is LoginPage))
-                Flows.Logout();
+            Flows.SignedOut();
             var id = Flows.SignUp("Start Person");
             Assert.True(app.State.Profiles.ContainsKey(id));
         }
