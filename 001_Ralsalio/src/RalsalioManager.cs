@@ -40,6 +40,11 @@ namespace Ralsalio
 
         bool _isAppSleeping;
 
+        /// <summary>
+        /// The save of the last message received; the next one waits for it.
+        /// </summary>
+        Task _receiving = Task.CompletedTask;
+
         public static RalsalioManager DefaultManager { get; } = new RalsalioManager();
 
         public MobileServiceClient CurrentClient => _client.Value;
@@ -133,8 +138,15 @@ namespace Ralsalio
 
         void ChatServices_OnMessageReceived(object sender, ChatMessage2 message)
         {
-            // The hub raises this off the main thread; the pages that hear of it update the UI.
-            Device.BeginInvokeOnMainThread(async () => await SaveReceivedMessage(message));
+            // The hub raises this off the main thread; the pages that hear of it update the UI. Each
+            // message is saved after the one before it, so they are stored in the order they came.
+            Device.BeginInvokeOnMainThread(() => _receiving = SaveAfter(_receiving));
+
+            async Task SaveAfter(Task previous)
+            {
+                await previous;
+                await SaveReceivedMessage(message);
+            }
         }
 
         /// <summary>

@@ -42,6 +42,8 @@ namespace Ralsalio.AndroidHost
         /// </summary>
         public static MainActivity Start(Action<Page> pageAppeared = null, Action<object> dialogShown = null)
         {
+            appeared = pageAppeared;
+            shown = dialogShown;
             ApplySettings();
             Activity = OnMainThread(() =>
             {
@@ -57,6 +59,16 @@ namespace Ralsalio.AndroidHost
             FirebaseCloudMessaging.Start();
             return Activity;
         }
+
+        static Action<Page> appeared;
+        static Action<object> shown;
+
+        /// <summary>
+        /// Starts the app again, as Android does when the person opens it after its process ended: a new
+        /// application and launcher activity, with what the files folder keeps. The app's statics stay in
+        /// this process.
+        /// </summary>
+        public static MainActivity Restart() => Start(appeared, shown);
 
         /// <summary>Runs the work on the main thread after the work queued there (at once when called there), and waits for its result.</summary>
         public static T OnMainThread<T>(Func<T> work)
@@ -102,5 +114,8 @@ namespace Ralsalio.AndroidHost
 
         /// <summary>The person comes back (the activity resumes, the app gets Resume).</summary>
         public static void Resume() => OnMainThread(() => Instrumentation.CallActivityOnResume(Activity));
+
+        /// <summary>The person switched the device theme (RALSALIO_DEVICE_THEME): Android hands the activity its changed configuration.</summary>
+        public static void ThemeChanged() => OnMainThread(() => Activity.OnConfigurationChanged(Activity.Resources.Configuration));
     }
 }

@@ -1,7 +1,15 @@
 // Starts the app as Android does (HostSetup) and keeps its main thread running, printing each page that
-// comes on screen and each alert or action sheet, until stdin closes. A line typed answers the oldest
-// alert or action sheet on screen with the button of that text.
+// comes on screen and each alert or action sheet, until stdin closes. The console is the device's touch
+// screen; each line typed is one touch:
+//   show                  prints the texts and names of the views on the page on screen
+//   tap TEXT-OR-NAME      taps the button, toolbar item or view with that text or x:Name (a toolbar item also by its icon file)
+//   set NAME VALUE        types VALUE into the entry, or picks it in the picker, named NAME
+//   menu                  opens the main menu (RootPage's master); tap then opens an entry or a category
+//   back                  goes back from the page on screen
+//   anything else         while an alert or action sheet is on screen, taps its button of that text
 using System;
+using System.Linq;
+using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
 namespace Ralsalio.AndroidHost
@@ -17,9 +25,98 @@ namespace Ralsalio.AndroidHost
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                if (HostSetup.Dialogs.Count > 0)
-                    HostSetup.Answer(line.Trim());
+                try
+                {
+                    HostSetup.OnMainThread(() => Touch(line.Trim()));
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("touch failed: " + ex.Message);
+                }
             }
         }
+
+        static void Touch(string line)
+        {
+            var words = line.Split(' ', 3);
+            var page = HostSetup.Activity.PagesOnScreen.LastOrDefault();
+            var root = HostSetup.Activity.PagesOnScreen.FirstOrDefault() as MasterDetailPage;
+            if (HostSetup.Activity.DialogsOnScreen.Count > 0)
+                HostSetup.Activity.Answer(line);
+            else if (words[0] == "show")
+            {
+                foreach (var item in HostSetup.Activity.PagesOnScreen.SelectMany(p => p.ToolbarItems))
+                    Console.WriteLine($"  ToolbarItem \"{item.Text ?? (item.IconImageSource as FileImageSource)?.File}\"");
+                foreach (var view in Visible(page))
+                    Console.WriteLine($"  {view.GetType().Name} {Name(view)} \"{Text(view)}\"");
+            }
+            else if (words[0] == "menu" && root != null)
+                root.IsPresented = true;
+            else if (words[0] == "back")
+                page.Navigation.PopAsync();
+            else if (words[0] == "tap" && words.Length > 1)
+                Tap(page, root, line.Substring(4));
+            else if (words[0] == "set" && words.Length > 2)
+                Set(Visible(page).First(v => Name(v) == words[1]), words[2]);
+            else
+                Console.WriteLine("touches: show | tap TEXT-OR-NAME | set NAME VALUE | menu | back");
+        }
+
+        static void Tap(Page page, MasterDetailPage root, string target)
+        {
+            var item = HostSetup.Activity.PagesOnScreen.SelectMany(p => p.ToolbarItems).FirstOrDefault(t => t.Text == target || t.IconImageSource is FileImageSource f && f.File == target);
+            // The main menu groups its entries under category headings: an entry or a heading is tapped.
+            var menu = root != null && root.IsPresented ? root.Flyout.Descendants().OfType<ListView>().Single() : null;
+            var groups = ((System.Collections.Generic.IEnumerable<Models.SampleGroup>)menu?.ItemsSource)?.ToList();
+            var entry = groups?.SelectMany(g => g).FirstOrDefault(s => s.Name == target);
+            int heading = groups?.FindIndex(g => g.Category.Name == target) ?? -1;
+            if (item != null)
+                ((IMenuItemController)item).Activate();
+            else if (entry != null)
+            {
+                var (group, index) = menu.TemplatedItems.GetGroupAndIndexOfItem(entry);
+                menu.NotifyRowTapped(group, index);
+            }
+            else if (heading >= 0)
+            {
+                var view = ((ViewCell)((ITemplatedItemsList<Cell>)menu.TemplatedItems).GetGroup(heading).HeaderContent).View;
+                foreach (var tapped in view.GestureRecognizers.OfType<TapGestureRecognizer>())
+                    tapped.SendTapped(view);
+            }
+            else
+            {
+                var view = Visible(page).First(v => Name(v) == target || Text(v) == target);
+                if (view is Button button)
+                    button.SendClicked();
+                else
+                    foreach (var tapped in Up(view).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).GestureRecognizers.OfType<TapGestureRecognizer>())
+                        tapped.SendTapped((View)view);
+            }
+        }
+
+        static void Set(Element view, string value)
+        {
+            if (view is Picker picker)
+                picker.SelectedItem = picker.Items.First(i => i == value);
+            else
+                ((Entry)view).Text = value;
+        }
+
+        static System.Collections.Generic.IEnumerable<VisualElement> Visible(Page page) =>
+            page.Descendants().OfType<VisualElement>().Where(v => Up(v).OfType<VisualElement>().All(a => a.IsVisible));
+
+        static System.Collections.Generic.IEnumerable<Element> Up(Element element)
+        {
+            for (; element != null; element = element.Parent)
+                yield return element;
+        }
+
+        // The x:Name that the XAML of the page or view holding it gave the view (a field of that page or view).
+        static string Name(Element view) => Up(view).Skip(1)
+            .SelectMany(a => a.GetType().GetFields(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Where(f => ReferenceEquals(f.GetValue(a), view)))
+            .FirstOrDefault()?.Name;
+
+        static string Text(Element view) => view is Button b ? b.Text : view is Label l ? l.Text : view is Entry e ? e.Text : view is Picker p ? p.SelectedItem?.ToString() : null;
     }
 }

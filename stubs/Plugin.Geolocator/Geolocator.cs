@@ -1,6 +1,6 @@
 // Stands in for Plugin.Geolocator, the device's location service. The device's position is what
 // the person at the device gives in RALSALIO_DEVICE_POSITION ("lat,lon"); empty or unset means the
-// device has no fix.
+// device has no fix: its location is off.
 using System;
 using System.Globalization;
 using System.Threading;
@@ -49,7 +49,7 @@ namespace Plugin.Geolocator
         {
             public bool IsGeolocationAvailable => true;
 
-            public bool IsGeolocationEnabled => true;
+            public bool IsGeolocationEnabled => Fix() != null;
 
             static Position Fix()
             {

@@ -30,6 +30,7 @@ namespace Ralsalio.Tests
             Ui.Click(Ui.Named<Button>(page, "emailLoginButton"));
             Ui.Until(() => !RalsalioManager.DefaultManager.IsInAuthenticationProgress || Ui.Named<View>(page, "secondPage").IsVisible || Ui.Named<View>(page, "thirdPage").IsVisible, 60);
             Ui.Until(() => Ui.Named<View>(page, "emailLoginButton").IsVisible || Ui.Named<View>(page, "secondPage").IsVisible || Ui.Named<View>(page, "thirdPage").IsVisible, 60);
+            Ui.Device("RALSALIO_SIGNIN_ACTION", null); // the choice was made at this sign-in's page only
             return page;
         }
 
@@ -56,9 +57,29 @@ namespace Ralsalio.Tests
         {
             var page = SignIn(name);
             FillDetails(page, age, gender, orientation, diet);
+            AcceptTerms(page);
+            return Settings.UserId;
+        }
+
+        /// <summary>
+        /// Accepts the terms on LoginPage; the tabs show and sign the person in once more (TabsPage.OnAppearing),
+        /// which is waited for, as a person waits for the browser: a sign-in started meanwhile would share its
+        /// redirect port.
+        /// </summary>
+        public static void AcceptTerms(LoginPage page)
+        {
+            var token = Settings.AuthToken;
             Ui.Click(Ui.Named<Button>(page, "acceptButton"));
             Ui.OnScreen<UserListPage>(60);
-            return Settings.UserId;
+            Ui.Until(() => Settings.AuthToken != token, 60);
+        }
+
+        /// <summary>Presses back to the tabs and waits until they have signed the person in once more, as after the terms.</summary>
+        public static void BackToTabs()
+        {
+            var token = Settings.AuthToken;
+            Ui.Back();
+            Ui.Until(() => Settings.AuthToken != token, 60);
         }
 
         /// <summary>Whoever is signed in logs out, so that LoginPage is on screen.</summary>
@@ -71,8 +92,14 @@ namespace Ralsalio.Tests
         /// <summary>Logs out through the main menu's LogoutPage; LoginPage shows.</summary>
         public static void Logout()
         {
-            var root = Ui.Run(() => (RootPage)Application.Current.MainPage);
-            Ui.Run(() => root.Detail.Navigation.PushAsync(new LogoutPage()));
+            Ui.Run(() =>
+            {
+                var root = (RootPage)Application.Current.MainPage;
+                root.IsPresented = true;
+                var groups = ((SamplesViewModel)root.BindingContext).SamplesGroupedByCategory;
+                int group = groups.FindIndex(g => g.Exists(s => s.PageType == typeof(LogoutPage)));
+                root.Master.Descendants().OfType<ListView>().Single().NotifyRowTapped(group, groups[group].FindIndex(s => s.PageType == typeof(LogoutPage)));
+            });
             var logout = Ui.OnScreen<LogoutPage>();
             Ui.Click(Ui.Named<Button>(logout, "LogoutButton"));
             Ui.OnScreen<LoginPage>(60);

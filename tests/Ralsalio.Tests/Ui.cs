@@ -46,11 +46,26 @@ namespace Ralsalio.Tests
 
         public static void Click(Button button) => Run(() => button.SendClicked());
 
+        /// <summary>Taps a toolbar item.</summary>
+        public static void Click(MenuItem item) => Run(() => ((IMenuItemController)item).Activate());
+
+        /// <summary>Presses the device's back button.</summary>
+        public static void Back() => Run(() => Application.Current.MainPage.SendBackButtonPressed());
+
         /// <summary>Taps a view: its tap gesture recognizers fire.</summary>
         public static void Tap(View view) => Run(() =>
         {
             foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>())
                 tap.SendTapped(view);
+        });
+
+        /// <summary>The view a CollectionView or CarouselView shows for an item: made from its template and added as the renderer does.</summary>
+        public static View Item(ItemsView items, object item) => Run(() =>
+        {
+            var view = (View)items.ItemTemplate.CreateContent();
+            view.BindingContext = item;
+            items.AddLogicalChild(view);
+            return view;
         });
 
         /// <summary>The person sets a device or browser setting (environment variable) before acting.</summary>

@@ -5,7 +5,8 @@
 // Disappearing to the pages that leave the screen and Appearing to those that come on it. For a view on a
 // page on screen whose type has an [assembly: ExportRenderer], it creates that renderer and hands it the
 // view; no other view gets a renderer. Alerts and action sheets stay on screen until the person answers
-// them (Answer). Pausing the activity sends the application Sleep, resuming Resume.
+// them (Answer). Pausing the activity sends the application Sleep, resuming Resume; a configuration change
+// tells it the device theme may have changed.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -87,6 +88,13 @@ namespace Xamarin.Forms.Platform.Android
             application?.SendResume();
         }
 
+        /// <summary>A configuration change, such as the person switching the device theme, reaches the application as a theme change.</summary>
+        public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
+        {
+            base.OnConfigurationChanged(newConfig);
+            application?.TriggerThemeChanged(new AppThemeChangedEventArgs(application.RequestedTheme));
+        }
+
         void OnScreenPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (screenProperties.Contains(e.PropertyName))
@@ -115,8 +123,12 @@ namespace Xamarin.Forms.Platform.Android
             }
             // Xamarin.Forms hands Appearing on to a container's current page, whose Appearing may change
             // what is on screen, so every page that comes is watched before any appears.
+            // Like a page renderer, showing a page enables its platform, so its alerts and action sheets show.
             foreach (var page in came)
+            {
                 page.PropertyChanged += OnScreenPropertyChanged;
+                page.IsPlatformEnabled = true;
+            }
             foreach (var page in came)
             {
                 page.SendAppearing();

@@ -1,8 +1,8 @@
 // Stands in for Google Play services and Firebase on the device: Android.Gms.Common (the services are
 // there), Android.Gms.Ads (an ad service that shows no ad) and Firebase.Messaging. FCM's part is to hand
 // the app's messaging service (the one whose [IntentFilter] takes com.google.firebase.MESSAGING_EVENT) the
-// device token once per install, kept in the files folder, and to deliver RemoteMessages to it; both are
-// called on the caller's thread, as FCM calls on a worker thread.
+// device token of the install, kept in the files folder (a new one when FCM rotates it), and to deliver
+// RemoteMessages to it; both are called on the caller's thread, as FCM calls on a worker thread.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -95,10 +95,11 @@ namespace Firebase.Messaging
         static string TokenFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "fcm_token");
 
         /// <summary>The device token; a new install gets one, handed to the service.</summary>
-        public static string Start()
+        public static string Start() => File.Exists(TokenFile) ? File.ReadAllText(TokenFile) : NewToken();
+
+        /// <summary>FCM gives the install a new token (as when it rotates one) and hands it to the service.</summary>
+        public static string NewToken()
         {
-            if (File.Exists(TokenFile))
-                return File.ReadAllText(TokenFile);
             var token = Guid.NewGuid().ToString("N");
             File.WriteAllText(TokenFile, token);
             service.Value.OnNewToken(token);
