@@ -103,6 +103,8 @@ namespace Ralsalio.Tests
 
             // Back on the people list, which reloads, one's own card shows the edit.
             Ui.Run(() => cards.Navigation.PopAsync());
+            var tiles = Ui.Named<CollectionView>(Ui.OnScreen<UserListPage>(), "ListUsers");
+            Ui.Until(() => tiles.ItemsSource?.Cast<User>().Any(u => u.Id == id && u.BackgroundImage is UriImageSource photo && photo.Uri.ToString().EndsWith(newImage)) == true, 60);
             var card = OwnCard(id);
             Ui.Run(() =>
             {
