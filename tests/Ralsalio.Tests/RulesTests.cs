@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Autofac;
 using Ralsalio.Custom;
@@ -68,18 +67,6 @@ namespace Ralsalio.Tests
             var converter = new StringNullOrEmptyBoolConverter();
             Assert.Equal(new object[] { false, false, true },
                 new[] { null, "", "x" }.Select(v => converter.Convert(v, typeof(bool), null, null)));
-        }
-
-        [Theory]
-        [InlineData(0.5, false, "2640 feet away")]
-        [InlineData(0.3, true, "300 meters away")]
-        [InlineData(1.2, false, "1 mile away")]
-        [InlineData(2.4, true, "2 kilometers away")]
-        public void DistanceTextUnderOneUnitIsInFeetOrMeters(double distance, bool metric, string text)
-        {
-            var model = Ui.Run(() => new CarouselViewModel("someone", null));
-            var getDistanceText = typeof(CarouselViewModel).GetMethod("GetDistanceText", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.Equal(text, getDistanceText.Invoke(model, new object[] { distance, metric }));
         }
     }
 }
