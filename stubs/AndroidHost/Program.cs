@@ -2,7 +2,7 @@
 // comes on screen and each alert or action sheet, until stdin closes. The console is the device's touch
 // screen; each line typed is one touch:
 //   show                  prints the texts and names of the views on the page on screen
-//   tap TEXT-OR-NAME      taps the button, toolbar item or view with that text or x:Name (a toolbar item also by its icon file)
+//   tap TEXT-OR-NAME      taps the button, toolbar item, menu entry, list row or view with that text or x:Name (a toolbar item also by its icon file)
 //   set NAME VALUE        types VALUE into the entry, or picks it in the picker, named NAME
 //   menu                  opens the main menu (RootPage's master); tap then opens an entry or a category
 //   back                  goes back from the page on screen
@@ -86,11 +86,15 @@ namespace Ralsalio.AndroidHost
             else
             {
                 var view = Visible(page).First(v => Name(v) == target || Text(v) == target);
+                var tappable = Up(view).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                var row = Up(view).OfType<ViewCell>().FirstOrDefault();
                 if (view is Button button)
                     button.SendClicked();
+                else if (tappable != null)
+                    foreach (var tapped in tappable.GestureRecognizers.OfType<TapGestureRecognizer>())
+                        tapped.SendTapped(tappable);
                 else
-                    foreach (var tapped in Up(view).OfType<View>().First(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()).GestureRecognizers.OfType<TapGestureRecognizer>())
-                        tapped.SendTapped((View)view);
+                    ((ListView)row.Parent).NotifyRowTapped(((ListView)row.Parent).TemplatedItems.GetGlobalIndexOfItem(row.BindingContext), row);
             }
         }
 
@@ -102,8 +106,25 @@ namespace Ralsalio.AndroidHost
                 ((Entry)view).Text = value;
         }
 
-        static System.Collections.Generic.IEnumerable<VisualElement> Visible(Page page) =>
-            page.Descendants().OfType<VisualElement>().Where(v => Up(v).OfType<VisualElement>().All(a => a.IsVisible));
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, View> itemViews = new System.Runtime.CompilerServices.ConditionalWeakTable<object, View>();
+
+        // The views on the page, with a view for each item of its lists and carousels (from the item
+        // template, as their renderers make them) and each row of its list views.
+        static System.Collections.Generic.IEnumerable<VisualElement> Visible(Page page)
+        {
+            foreach (var list in page.Descendants().OfType<ItemsView>().ToList())
+                foreach (var item in list.ItemsSource?.Cast<object>().ToList() ?? new System.Collections.Generic.List<object>())
+                    itemViews.GetValue(item, key =>
+                    {
+                        var view = (View)(list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(key, list) : list.ItemTemplate).CreateContent();
+                        view.BindingContext = key;
+                        list.AddLogicalChild(view);
+                        return view;
+                    });
+            var rows = page.Descendants().OfType<ListView>().SelectMany(l => l.TemplatedItems.OfType<ViewCell>().Select(c => c.View)).Where(v => v != null);
+            return page.Descendants().OfType<VisualElement>().Concat(rows.SelectMany(r => new VisualElement[] { r }.Concat(r.Descendants().OfType<VisualElement>())))
+                .Where(v => Up(v).OfType<VisualElement>().All(a => a.IsVisible));
+        }
 
         static System.Collections.Generic.IEnumerable<Element> Up(Element element)
         {
