@@ -291,14 +291,16 @@ namespace Ralsalio.Tests
             var ids = distances.Select(_ => Guid.NewGuid().ToString()).ToList();
             try
             {
-                var vm = Ui.Run(() =>
+                // The lists are set and read in one go on the main thread, so no reload of the app's own lists comes between.
+                var (vm, load) = Ui.Run(() =>
                 {
                     Application.Current.Properties["AppSettings"] = JsonConvert.SerializeObject(new Setting { IsMetricSystemUsed = metric });
                     manager.AllProfilesList = ids.Select((id, i) => new Profile { Id = id, Username = "P" + i }).ToList();
                     manager.UsersList = ids.Select((id, i) => new User { Id = id, Distance = distances[i] }).ToList();
-                    return AppContainer.Container.Resolve<CarouselViewModel.Factory>()(ids[2]);
+                    var model = AppContainer.Container.Resolve<CarouselViewModel.Factory>()(ids[2]);
+                    return (model, model.LoadProfiles());
                 });
-                Await(async () => { await vm.LoadProfiles(); return true; });
+                load.GetAwaiter().GetResult();
 
                 Assert.Equal(texts.Split('|'), vm.CarouselProfiles.Select(p => p.Distance));
                 Assert.Equal((2, "P2"), (vm.CurrentPosition, vm.CurrentUsername));
@@ -329,8 +331,11 @@ namespace Ralsalio.Tests
             var vm = (UserListViewModel)AppContainer.Container.Resolve<IUserListViewModel>();
             int Load(List<User> cache, Position position, bool force)
             {
-                Ui.Run(() => manager.UsersList = cache);
-                return Await(() => vm.LoadUsersAsync(position, force));
+                return Await(() =>
+                {
+                    manager.UsersList = cache;
+                    return vm.LoadUsersAsync(position, force);
+                });
             }
 
             var cached = new List<User> { new User { Id = "cached" } };
