@@ -34,16 +34,8 @@ namespace Ralsalio.Tests
         {
             Flows.SignedOut();
             Ui.Device("RALSALIO_DEVICE_POSITION", "52.37,4.89");
-            var id = Flows.SignUp(name);
-            TabsSignedIn(id, 1);
-            return id;
+            return Flows.SignUp(name);
         }
-
-        /// <summary>
-        /// Waits until the tabs, which sign in again when they come on screen after LoginPage, have done so
-        /// (the backend then holds two sessions per sign-in); a logout during that sign-in would race it.
-        /// </summary>
-        void TabsSignedIn(string id, int signIns) => Ui.Until(() => app.State.Sessions.Values.Count(u => u == id) >= 2 * signIns, 60);
 
         /// <summary>Taps one's own tile on the people list; returns one's own profile card.</summary>
         static View OwnCard(string id)
@@ -151,10 +143,8 @@ namespace Ralsalio.Tests
 
             // Signing in again: the stored profile is complete, so only the terms are asked.
             var login = Flows.SignIn("Logout Person");
-            Ui.Click(Ui.Named<Button>(login, "acceptButton"));
-            Ui.OnScreen<UserListPage>(60);
+            Flows.AcceptTerms(login);
             Assert.Equal(id, Settings.UserId);
-            TabsSignedIn(id, 2);
         }
 
         [Fact]

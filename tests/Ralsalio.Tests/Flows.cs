@@ -71,7 +71,7 @@ namespace Ralsalio.Tests
             var token = Settings.AuthToken;
             Ui.Click(Ui.Named<Button>(page, "acceptButton"));
             Ui.OnScreen<UserListPage>(60);
-            Ui.Until(() => Settings.AuthToken != token, 60);
+            TabsSignedInAgain(token);
         }
 
         /// <summary>Presses back to the tabs and waits until they have signed the person in once more, as after the terms.</summary>
@@ -79,8 +79,11 @@ namespace Ralsalio.Tests
         {
             var token = Settings.AuthToken;
             Ui.Back();
-            Ui.Until(() => Settings.AuthToken != token, 60);
+            TabsSignedInAgain(token);
         }
+
+        /// <summary>Waits until the tabs, back on screen, have signed the person in once more: a new session token replaced this one.</summary>
+        public static void TabsSignedInAgain(string tokenBefore) => Ui.Until(() => Settings.AuthToken != tokenBefore, 60);
 
         /// <summary>Whoever is signed in logs out, so that LoginPage is on screen.</summary>
         public static void SignedOut()

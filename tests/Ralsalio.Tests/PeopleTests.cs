@@ -14,6 +14,7 @@ using Autofac;
 using Newtonsoft.Json;
 using Plugin.Geolocator.Abstractions;
 using Ralsalio.AndroidHost;
+using Ralsalio.Helpers;
 using Ralsalio.Interfaces;
 using Ralsalio.IoC;
 using Ralsalio.Models;
@@ -65,15 +66,8 @@ namespace Ralsalio.Tests
                 HostSetup.Answer(left is AlertArguments alert ? alert.Cancel : ((ActionSheetArguments)left).Cancel);
             Ui.Device("RALSALIO_DEVICE_POSITION", lat.HasValue ? FormattableString.Invariant($"{lat},{Lon}") : "");
             me = Flows.SignUp(name);
-            SignInsEnded(me, 2);
             return Ui.OnScreen<UserListPage>();
         }
-
-        /// <summary>
-        /// TabsPage signs the person in again, through the browser, each time it comes on screen (MSAL cannot
-        /// sign in silently without a scope); waits until that many sign-ins, each a backend session, ended.
-        /// </summary>
-        void SignInsEnded(string me, int count) => Ui.Until(() => app.State.Sessions.Values.Count(v => v == me) >= count, 60);
 
         static List<User> Loaded(UserListPage page, int count) =>
             Ui.Eventually(() => page.BindingContext is UserListViewModel vm && vm.Users?.Count == count && !page.FindByName<View>("labelLoading").IsVisible ? vm.Users : null, 60);
@@ -109,9 +103,8 @@ namespace Ralsalio.Tests
             Ui.Click(tabs.ToolbarItems[1]);
             var settings = Ui.OnScreen<SettingsPage>();
             Ui.Run(() => settings.FindByName<SwitchCell>("switchVegetarians").On = false);
-            Ui.Back();
+            Flows.BackToTabs();
             var users = Loaded(page, 3);
-            SignInsEnded(me, 3);
 
             Assert.Equal(new[] { me, ana, bo }, users.Select(u => u.Id));
             double unit = Metric ? 1 : 1.609344;
@@ -156,11 +149,12 @@ namespace Ralsalio.Tests
             var card = Ui.Item(carousel, vm.CarouselProfiles[vm.CurrentPosition]);
             Ui.Tap((View)Ui.WithText<Label>(card, AppResources.LabelReport).Parent);
             Assert.Equal("Block or report user", Dialog<ActionSheetArguments>().Title);
+            var token = Settings.AuthToken;
             HostSetup.Answer("Block");
 
             Ui.OnScreen<UserListPage>();
             Assert.Equal(new[] { me }, Loaded(page, 1).Select(u => u.Id));
-            SignInsEnded(me, 3);
+            Flows.TabsSignedInAgain(token);
             Assert.Contains(app.State.Blocks, b => b.ReporterUserId == me && b.UserId == eve);
             Ui.Until(() => page.FindByName<View>("labelWarning").IsVisible);
         }
@@ -192,8 +186,7 @@ namespace Ralsalio.Tests
             Assert.Equal("Report user", Dialog<AlertArguments>().Title);
             HostSetup.Answer("Close");
             Ui.Until(() => app.State.Reports.Any(r => r.ReporterUserId == me && r.UserId == fay));
-            Ui.Back();
-            SignInsEnded(me, 3);
+            Flows.BackToTabs();
         }
 
         [Fact]
