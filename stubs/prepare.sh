@@ -15,6 +15,7 @@ if [ ! -f "$CERT/server.pem" ]; then
 fi
 export RALSALIO_SERVER_CERT="$CERT/server.pem" RALSALIO_SERVER_KEY="$CERT/server.key"
 export SSL_CERT_DIR="/etc/ssl/certs:$CERT"
+export RALSALIO_FCM_FOLDER="$ROOT/.run/fcm"
 export PATH="$ROOT/stubs/browser:$PATH"
 unset SUDO_USER
 

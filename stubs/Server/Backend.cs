@@ -144,6 +144,25 @@ public static class Backend
         });
     }
 
+    static long pushes;
+
+    /// <summary>
+    /// Sends a push through FCM to each push installation registered for the user: FCM holds it in the
+    /// folder of that installation's device token until the phone with that token takes it (the Android
+    /// stand-in's FirebaseCloudMessaging), oldest first.
+    /// </summary>
+    public static void Push(State state, string userId, Dictionary<string, string> data)
+    {
+        foreach (var installation in state.Installations.Values.Where(i => i["userId"]?.ToString() == userId))
+        {
+            string folder = Path.Combine(state.FcmFolder, installation["pushChannel"].ToString());
+            Directory.CreateDirectory(folder);
+            string file = Path.Combine(folder, $"{DateTime.UtcNow:yyyyMMddHHmmssfffffff}-{Interlocked.Increment(ref pushes):D10}");
+            File.WriteAllText(file + ".tmp", JsonSerializer.Serialize(new { From = "backend", Data = data }));
+            File.Move(file + ".tmp", file + ".json");
+        }
+    }
+
     static bool Matches(Setting s, JsonObject p) =>
         (p["Diet"]?.ToString() switch { "Vegan" => s.ShowVegans, "Vegetarian" => s.ShowVegetarians, _ => false })
         && (p["Gender"]?.ToString() switch { "Male" => s.ShowGenderMale, "Female" => s.ShowGenderFemale, "Other" => s.ShowGenderOther, _ => false })

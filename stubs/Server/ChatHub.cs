@@ -2,7 +2,9 @@
 // SignalR 2 wire protocol that Microsoft.AspNet.SignalR.Client 2.4.2 speaks over server-sent events
 // (DESIGN.md section 5). A connection belongs to the backend user of its X-ZUMO-AUTH session token.
 // Client -> hub: Send(toUserId, message, imageName) answers whether it reached a live connection of
-// the recipient; hub -> client: ReceiveMessage(fromUserId, message, imageName).
+// the recipient, and when it reached none the backend pushes it to the recipient's devices (message:
+// the text, or "Media" for a photo, as the app stores it; senderUserId); hub -> client:
+// ReceiveMessage(fromUserId, message, imageName).
 using System.Collections.Concurrent;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -86,6 +88,12 @@ public static class ChatHub
                 };
                 delivered |= to.Frames.Writer.TryWrite(frame.ToJsonString());
             }
+            if (!delivered)
+                Backend.Push(state, args[0]?.ToString(), new Dictionary<string, string>
+                {
+                    ["message"] = string.IsNullOrEmpty(args[2]?.ToString()) ? args[1]?.ToString() : "Media",
+                    ["senderUserId"] = from.UserId
+                });
             return Results.Json(new { I = id, R = delivered }, AsDeclared);
         });
     }

@@ -28,6 +28,9 @@ public class State
     /// <summary>Push installation id -> the registration (installationId, platform, pushChannel, userId).</summary>
     public ConcurrentDictionary<string, JsonObject> Installations { get; } = new();
 
+    /// <summary>The FCM stand-in's folder: a folder per device token holds the pushes FCM has not yet handed to that phone.</summary>
+    public string FcmFolder { get; init; }
+
     /// <summary>Backend user id -> when that person last cleared their notifications (Notify/Clear).</summary>
     public ConcurrentDictionary<string, DateTime> NotificationsCleared { get; } = new();
 

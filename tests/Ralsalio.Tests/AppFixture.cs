@@ -37,6 +37,7 @@ namespace Ralsalio.Tests
             Home = Directory.CreateTempSubdirectory("ralsalio-home-").FullName;
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Home);
+            Environment.SetEnvironmentVariable("RALSALIO_FCM_FOLDER", Path.Combine(Home, "fcm"));
 
             int http = FreePort(), https = FreePort(), redirect = FreePort();
             Server = ServerHost.Build($"--httpPort={http}", $"--httpsPort={https}",

@@ -1,6 +1,7 @@
 // Issue 9: push notifications in the Android head, as the start joins it: FCM's token and the device's
 // registration on the backend, FCM messages and chat messages while the app sleeps posting notifications,
-// and clearing them; then the rules they rest on (the notification's intent, registration only with a token).
+// and clearing them, a chat message to a device off the hub pushed to it through the backend and FCM; then
+// the rules they rest on (the notification's intent, registration only with a token).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -132,6 +133,33 @@ namespace Ralsalio.Tests
             }
             // The messages list clears the notifications on resume, on the device and on the backend.
             Ui.Until(() => HostSetup.Notifications.Count == 0 && app.State.NotificationsCleared.TryGetValue(me, out var cleared) && cleared >= slept);
+        }
+
+        [Fact]
+        public void MessageThatReachesNoConnectionIsPushedToTheRecipientsRegisteredDevice()
+        {
+            Flows.SignedOut();
+            string me = Flows.SignUp("Push Offline Person");
+            Ui.Until(() => Installed(me) != null);
+            string friend = "sid:push-offline-friend", token = Guid.NewGuid().ToString("N");
+            app.State.Sessions[token] = friend;
+            using var other = new OtherPerson(friend, "Offline Friend", token);
+            var activity = HostSetup.Activity;
+            RalsalioManager.DisconnecFromChatServices();
+            try
+            {
+                Assert.True(Ui.Run(() => activity.UnregisterForNotificationsAsync()).Result);
+                Assert.False(other.Send(me, "Nobody registered"));
+                Assert.True(Ui.Run(() => activity.RegisterForNotificationsAsync()).Result);
+                Assert.False(other.Send(me, "Pushed to you"));
+                // FCM hands the pushes over in order, so one for the unregistered device would be there by now.
+                Assert.Equal(friend, Ui.Eventually(() => Posted("Pushed to you")).ContentIntent.Intent.Extras["senderId"]);
+                Assert.Null(Posted("Nobody registered"));
+            }
+            finally
+            {
+                RalsalioManager.ConnectToChatServicesAsync().Wait();
+            }
         }
 
         [Fact]

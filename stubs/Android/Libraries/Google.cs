@@ -2,11 +2,16 @@
 // there), Android.Gms.Ads (an ad service that shows no ad) and Firebase.Messaging. FCM's part is to hand
 // the app's messaging service (the one whose [IntentFilter] takes com.google.firebase.MESSAGING_EVENT) the
 // device token of the install, kept in the files folder (a new one when FCM rotates it), and to deliver
-// RemoteMessages to it; both are called on the caller's thread, as FCM calls on a worker thread.
+// RemoteMessages to it; both are called on the caller's thread, as FCM calls on a worker thread. The
+// pushes the backend sent to this device's token wait as files in that token's folder under
+// RALSALIO_FCM_FOLDER (default .run/fcm), held while the app is not running; from its start they are
+// delivered, oldest first, on a worker thread that looks for them every half second.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
+using System.Threading;
 using Android.App;
 using Android.Content;
 
@@ -94,8 +99,35 @@ namespace Firebase.Messaging
 
         static string TokenFile => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "fcm_token");
 
-        /// <summary>The device token; a new install gets one, handed to the service.</summary>
-        public static string Start() => File.Exists(TokenFile) ? File.ReadAllText(TokenFile) : NewToken();
+        static Timer held;
+
+        /// <summary>The device token; a new install gets one, handed to the service. The pushes held for it are delivered from now on.</summary>
+        public static string Start()
+        {
+            string token = File.Exists(TokenFile) ? File.ReadAllText(TokenFile) : NewToken();
+            held ??= new Timer(_ => DeliverHeld(), null, 0, 500);
+            return token;
+        }
+
+        static void DeliverHeld()
+        {
+            lock (service)
+            {
+                string folder = Path.Combine(Environment.GetEnvironmentVariable("RALSALIO_FCM_FOLDER") ?? Path.Combine(".run", "fcm"), File.ReadAllText(TokenFile));
+                foreach (string file in Directory.Exists(folder) ? Directory.GetFiles(folder, "*.json").OrderBy(f => f, StringComparer.Ordinal).ToArray() : new string[0])
+                {
+                    var push = JsonSerializer.Deserialize<Push>(File.ReadAllText(file));
+                    File.Delete(file);
+                    Deliver(new RemoteMessage(push.From, push.Data));
+                }
+            }
+        }
+
+        sealed class Push
+        {
+            public string From { get; set; }
+            public Dictionary<string, string> Data { get; set; }
+        }
 
         /// <summary>FCM gives the install a new token (as when it rotates one) and hands it to the service.</summary>
         public static string NewToken()
