@@ -115,6 +115,17 @@ namespace Ralsalio.AndroidHost
         /// <summary>The person comes back (the activity resumes, the app gets Resume).</summary>
         public static void Resume() => OnMainThread(() => Instrumentation.CallActivityOnResume(Activity));
 
+        /// <summary>
+        /// The person taps a notification: Android starts its content intent, which the single-top MainActivity
+        /// on top takes as a new intent, and the app comes back; a notification without one opens the app.
+        /// </summary>
+        public static void TapNotification(Notification notification) => OnMainThread(() =>
+        {
+            if (notification.ContentIntent != null)
+                Instrumentation.CallActivityOnNewIntent(Activity, notification.ContentIntent.Intent);
+            Instrumentation.CallActivityOnResume(Activity);
+        });
+
         /// <summary>The person switched the device theme (RALSALIO_DEVICE_THEME): Android hands the activity its changed configuration.</summary>
         public static void ThemeChanged() => OnMainThread(() => Activity.OnConfigurationChanged(Activity.Resources.Configuration));
     }

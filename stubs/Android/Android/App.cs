@@ -101,6 +101,10 @@ namespace Android.App
         {
         }
 
+        protected internal virtual void OnNewIntent(Intent intent)
+        {
+        }
+
         protected internal virtual void OnPause()
         {
         }
@@ -125,6 +129,8 @@ namespace Android.App
     public static class Instrumentation
     {
         public static void CallActivityOnCreate(Activity activity, Bundle savedInstanceState) => activity.OnCreate(savedInstanceState);
+
+        public static void CallActivityOnNewIntent(Activity activity, Intent intent) => activity.OnNewIntent(intent);
 
         public static void CallActivityOnPause(Activity activity) => activity.OnPause();
 
