@@ -158,9 +158,7 @@ namespace Ralsalio
         {
             try
             {
-                var senderProfile = ChatUserProfiles.FirstOrDefault(p => p.Id == message.UserId)
-                    ?? AllProfilesList.FirstOrDefault(p => p.Id == message.UserId)
-                    ?? await AppContainer.Container.Resolve<IProfileService>().GetProfileByIdAsync(message.UserId);
+                var senderProfile = await GetChatUserProfileAsync(message.UserId);
                 var senderAvatar = ImageService.GetProfileImagePath(senderProfile?.ImageName);
                 var imageURL = string.IsNullOrEmpty(message.ImageName) ? null : ImageService.GetConversationImagePath(message.ImageName);
                 var chatItem = new ChatItem
@@ -192,6 +190,17 @@ namespace Ralsalio
             {
                 ErrorLoggingService.LogError(ex);
             }
+        }
+
+        /// <summary>
+        /// The profile of a person the signed-in one chats with: one the app holds, else the
+        /// backend's.
+        /// </summary>
+        public async Task<Profile> GetChatUserProfileAsync(string userId)
+        {
+            return ChatUserProfiles.FirstOrDefault(p => p.Id == userId)
+                ?? AllProfilesList.FirstOrDefault(p => p.Id == userId)
+                ?? await AppContainer.Container.Resolve<IProfileService>().GetProfileByIdAsync(userId);
         }
 
         /// <summary>

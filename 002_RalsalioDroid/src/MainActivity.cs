@@ -209,6 +209,28 @@ namespace Ralsalio.Droid
         }
 
 		
+        /// <summary>
+        /// A tapped message notification brings the sender's id; that conversation opens on the
+        /// detail page, as the messages list opens one. An intent without it changes nothing.
+        /// </summary>
+        protected override async void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            var senderId = intent.GetStringExtra("senderId");
+            if (string.IsNullOrEmpty(senderId) || !Settings.IsLoggedIn || !(Xamarin.Forms.Application.Current.MainPage is RootPage root))
+                return;
+            try
+            {
+                var profile = RalsalioManager.DefaultManager.LoggedInUserProfile;
+                var sender = await RalsalioManager.DefaultManager.GetChatUserProfileAsync(senderId);
+                await root.Detail.Navigation.PushAsync(new ChatMessagesListPage(senderId, profile.Username, profile.Id, profile.ProfilePhotoURI, sender?.Username));
+            }
+            catch (Exception ex)
+            {
+                Services.Logging.ErrorLoggingService.LogError(ex);
+            }
+        }
+
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);

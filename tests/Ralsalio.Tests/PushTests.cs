@@ -1,7 +1,8 @@
 // Issue 9: push notifications in the Android head, as the start joins it: FCM's token and the device's
-// registration on the backend, FCM messages and chat messages while the app sleeps posting notifications,
-// and clearing them, a chat message to a device off the hub pushed to it through the backend and FCM; then
-// the rules they rest on (the notification's intent, registration only with a token).
+// registration on the backend, FCM messages and chat messages while the app sleeps posting notifications
+// (tapped, one opens the sender's chat), and clearing them, a chat message to a device off the hub pushed to
+// it through the backend and FCM; then the rules they rest on (the notification's intent, registration only
+// with a token).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -107,7 +108,7 @@ namespace Ralsalio.Tests
         }
 
         [Fact]
-        public void ChatMessageWhileAsleepPostsANotificationClearedOnResume()
+        public void ChatMessageWhileAsleepPostsANotificationThatOpensTheSendersChat()
         {
             Flows.SignedOut();
             string me = Flows.SignUp("Push Sleeper");
@@ -119,18 +120,21 @@ namespace Ralsalio.Tests
 
             HostSetup.Sleep();
             var slept = DateTime.UtcNow;
+            Android.App.Notification posted;
             try
             {
                 Assert.True(other.Send(me, "Still up?"));
-                var posted = Ui.Eventually(() => Posted("Still up?"));
+                posted = Ui.Eventually(() => Posted("Still up?"));
                 Assert.Equal(("New message received", "From Push Friend"), (posted.Title, posted.SubText));
-                Assert.Equal(typeof(MainActivity), posted.ContentIntent.Intent.Component);
-                Assert.Equal(friend, posted.ContentIntent.Intent.Extras["senderId"]);
             }
-            finally
+            catch
             {
                 HostSetup.Resume();
+                throw;
             }
+            // Tapped, it brings the app back with the sender's chat on screen.
+            HostSetup.TapNotification(posted);
+            Assert.Equal("Push Friend", Ui.OnScreen<ChatMessagesListPage>().Title);
             // The messages list clears the notifications on resume, on the device and on the backend.
             Ui.Until(() => HostSetup.Notifications.Count == 0 && app.State.NotificationsCleared.TryGetValue(me, out var cleared) && cleared >= slept);
         }

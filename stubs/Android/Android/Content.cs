@@ -50,6 +50,9 @@ namespace Android.Content
             extras[name] = value;
             return this;
         }
+
+        /// <summary>The extra of that name, or null when the intent has none.</summary>
+        public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value : null;
     }
 }
 
