@@ -30,7 +30,7 @@ namespace Ralsalio.AndroidHost
             HostSetup.Start(page => Console.WriteLine("on screen: " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : " \"" + page.Title + "\"")),
                 dialog => Console.WriteLine(dialog is AlertArguments alert
                     ? $"alert: {alert.Title}: {alert.Message} [{alert.Accept}] [{alert.Cancel}]"
-                    : $"action sheet: {((ActionSheetArguments)dialog).Title} [{string.Join("] [", ((ActionSheetArguments)dialog).Buttons)}] [{((ActionSheetArguments)dialog).Cancel}]"));
+                    : $"action sheet: {((ActionSheetArguments)dialog).Title} [{string.Join("] [", SheetButtons((ActionSheetArguments)dialog))}]"));
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -44,6 +44,9 @@ namespace Ralsalio.AndroidHost
                 }
             }
         }
+
+        /// <summary>An action sheet's buttons, each one a person can tap: destruction, the others, cancel.</summary>
+        static IEnumerable<string> SheetButtons(ActionSheetArguments sheet) => new[] { sheet.Destruction }.Concat(sheet.Buttons).Append(sheet.Cancel).Where(b => b != null);
 
         const string Touches = "touches: show | tap TEXT-OR-NAME | tap #N | hold TEXT-OR-NAME | set NAME VALUE | pull | menu | back | home | open | theme Light|Dark | notifications | tap notification N";
 
