@@ -53,9 +53,21 @@ namespace Ralsalio
             _fileService = fileService;
         }
 
+        private Stream _imageStream;
+
+        /// <summary>
+        /// The picked photo's stream; replacing or clearing it disposes the one before and
+        /// re-evaluates CanSendMessage, as a photo alone is enough to send.
+        /// </summary>
         public Stream ImageStream
         {
-            get; set;
+            get { return _imageStream; }
+            set
+            {
+                _imageStream?.Dispose();
+                _imageStream = value;
+                sendMessageCommand?.ChangeCanExecute();
+            }
         }
 
         public ObservableCollection<ChatMessage> Messages
@@ -282,6 +294,8 @@ namespace Ralsalio
 
         private async Task<string> UploadMessageToBlob()
         {
+            // From the start, as a retry after a send that was not delivered uploads the same photo again.
+            ImageStream.Position = 0;
             return await ImageService.UploadMessageImage(ImageStream);
         }
 

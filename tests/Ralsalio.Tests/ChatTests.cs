@@ -10,6 +10,7 @@ using System.Text.Json.Nodes;
 using Autofac;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.WindowsAzure.Storage;
+using Microsoft.WindowsAzure.Storage.Blob;
 using Ralsalio.AndroidHost;
 using Ralsalio.Data;
 using Ralsalio.Helpers;
@@ -130,7 +131,7 @@ namespace Ralsalio.Tests
         }
 
         [Fact]
-        public void SendThatIsNotDeliveredKeepsTheText()
+        public void SendThatIsNotDeliveredKeepsTheTextAndPhoto()
         {
             Flows.SignedOut();
             string me = Flows.SignUp("Chat Unheard");
@@ -143,6 +144,27 @@ namespace Ralsalio.Tests
             Ui.Until(() => chat.ChatServicesNotification == "Message could not be delivered");
             Assert.Equal("Anyone there?", Ui.Run(() => entry.Text));
             Assert.True(Ui.Run(() => chat.SendButtonEnabled));
+
+            // A photo that was not delivered is kept, and sent whole again on the next tap.
+            var photos = CloudStorageAccount.Parse(Constants.StorageConnectionString).CreateCloudBlobClient().GetContainerReference("conversationimages");
+            photos.CreateIfNotExistsAsync().Wait();
+            string[] Uploaded() => photos.ListBlobsSegmentedAsync(null).Result.Results.OfType<CloudBlockBlob>().Select(b => b.Name).ToArray();
+            var before = Uploaded();
+            Ui.Device("RALSALIO_PICK_PHOTO", Flows.Photo());
+            Ui.Tap(Ui.Named<View>(page, "pictureButton"));
+            Ui.Until(() => chat.ShowImage);
+            for (int tries = 1; tries <= 2; tries++)
+            {
+                Ui.Tap(Ui.Named<View>(page, "sendMessageButton"));
+                Ui.Until(() => chat.SendButtonEnabled && Uploaded().Except(before).Count() == tries);
+            }
+            Assert.True(Ui.Run(() => chat.ShowImage));
+            foreach (var name in Uploaded().Except(before))
+            {
+                var bytes = new MemoryStream();
+                photos.GetBlockBlobReference(name).DownloadToStreamAsync(bytes).Wait();
+                Assert.Equal(File.ReadAllBytes(Flows.Photo()), bytes.ToArray());
+            }
             Assert.Empty(Stored(me, "sid:nobody-online"));
         }
 
@@ -225,7 +247,11 @@ namespace Ralsalio.Tests
                 new ChatUser("Me", new UriImageSource { Uri = new Uri("http://127.0.0.1/me.png") }, Settings.UserId)));
             Assert.False(Ui.Run(() => chat.SendMessage.CanExecute("")));
             Assert.True(Ui.Run(() => chat.SendMessage.CanExecute("Hi")));
+            // Picking a photo tells the send button to ask again.
+            int asks = 0;
+            chat.SendMessage.CanExecuteChanged += (s, e) => asks++;
             Ui.Run(() => chat.ImageStream = new MemoryStream(new byte[1]));
+            Assert.Equal(1, asks);
             Assert.True(Ui.Run(() => chat.SendMessage.CanExecute(null)));
 
             Ui.Run(RalsalioManager.DisconnecFromChatServices);
@@ -236,7 +262,7 @@ namespace Ralsalio.Tests
         [Theory]
         [InlineData("Hello", null, true, false)]
         [InlineData("Media", "http://127.0.0.1/p.png", false, true)]
-        [InlineData("New Media here", "", false, false)]
+        [InlineData("Social Media here", "", true, false)]
         [InlineData(null, null, false, false)]
         public void ChatMessageShowsBodyUnlessMediaAndImageWhenItHasAUrl(string body, string imageURL, bool bodyShown, bool imageShown)
         {
@@ -251,6 +277,8 @@ namespace Ralsalio.Tests
             var files = AppContainer.Container.Resolve<IFileService>();
             foreach (var item in new[]
             {
+                // A thread whose last message has no avatar, listed before the next one.
+                new ChatItem { Body = "Bare", FromUserId = me, ToUserId = "sid:files-bare", OtherPartyUserId = "sid:files-bare", When = DateTime.Now },
                 new ChatItem { Body = "In", FromUserId = other, ToUserId = me, OtherPartyUserId = other, IsInbound = true, ToUserName = "Them", ToAvatar = "http://127.0.0.1/them.png", When = DateTime.Now.AddMinutes(-2) },
                 new ChatItem { Body = "Out", FromUserId = me, ToUserId = other, OtherPartyUserId = other, FromUserName = "Me", FromAvatar = "http://127.0.0.1/me.png", ToUserName = "Them", ToAvatar = "http://127.0.0.1/them.png", When = DateTime.Now.AddMinutes(-1) },
             })
@@ -263,9 +291,11 @@ namespace Ralsalio.Tests
             }
             var thread = files.GetDistinctChatMessageListAsync().Result.Single(t => t.OtherPartyUserId == other);
             Assert.Equal(("Them", "Out", 2u), (thread.From.Name, thread.Body, thread.ThreadCount));
+            Assert.Null(files.GetDistinctChatMessageListAsync().Result.Single(t => t.OtherPartyUserId == "sid:files-bare").From.Avatar.Uri);
 
             files.DeleteChatMessageThread(other);
-            Ui.Until(() => Stored(me, other).Length == 0);
+            files.DeleteChatMessageThread("sid:files-bare");
+            Ui.Until(() => Stored(me, other).Length == 0 && Stored(me, "sid:files-bare").Length == 0);
         }
 
         [Fact]

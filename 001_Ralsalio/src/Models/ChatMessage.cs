@@ -42,9 +42,9 @@ namespace Ralsalio.Models
             // Availability follows the URL alone, so a null and an empty URL both hide the image.
             IsImageAvailable = !string.IsNullOrEmpty(imageURL);
 
-            // A body that contains the text "Media" anywhere is treated as absent, as well as a
-            // null or empty body.
-            IsBodyAvailable = !string.IsNullOrEmpty(body) && !body.Contains("Media");
+            // The body "Media", which stands for a photo, is treated as absent, as well as a null or
+            // empty body.
+            IsBodyAvailable = !string.IsNullOrEmpty(body) && body != "Media";
             IsRead = isRead;
             IsInbound = isInbound;
         }

@@ -131,9 +131,9 @@ namespace Ralsalio.Services
                     // loop the query result
                     foreach (var thread in query)
                     {
-                        // A null or malformed avatar throws, ending the loop. Threads added before
-                        // it are still returned.
-                        var dataToAvatar = new UriImageSource { CachingEnabled = true, Uri = new Uri(thread.ToAvatar), CacheValidity = TimeSpan.FromDays(5) };
+                        // A missing avatar gives an image source without a Uri, as in the methods
+                        // above, so the thread is still listed.
+                        var dataToAvatar = new UriImageSource { CachingEnabled = true, Uri = thread.ToAvatar != null ? new Uri(thread.ToAvatar) : null, CacheValidity = TimeSpan.FromDays(5) };
                         var chatUser = new ChatUser(thread.ToUserName, dataToAvatar, thread.ToUserId);
 
                         // count of unread messages for tab's badge
