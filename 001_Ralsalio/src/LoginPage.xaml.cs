@@ -182,13 +182,12 @@ namespace Ralsalio
                                 Analytics.TrackEvent("Not able to to authenticate");
                             }
                         }
-                        catch (MsalServiceException msEx2)
+                        catch (Exception msEx2)
                         {
-                            // Only MsalServiceException is caught here; any other failure during
-                            // reset or the second sign-in escapes this handler unhandled, since
+                            // Every failure during reset or the second sign-in ends here, since
                             // the outer catch blocks do not apply to exceptions thrown inside a
                             // catch.
-                            if (msEx2.ErrorCode == "access_denied")
+                            if ((msEx2 as MsalServiceException)?.ErrorCode == "access_denied")
                             {
                                 // The user canceled the password reset flow.
                                 labelCannotAuthorize.Text = "Password reset was cancelled.";
@@ -237,8 +236,10 @@ namespace Ralsalio
         private async void ShowFirstPage(object sender, EventArgs args)
         {
             // Discarding the profile means a later sign-in starts from a blank one rather than the
-            // half-filled form.
+            // half-filled form; the next sign-in chooses the accept handler again.
             _profile = new Profile();
+            acceptButton.Clicked -= OnTermsAcceptedOnly;
+            acceptButton.Clicked -= OnSignUpClicked;
             firstPageBackgroundImage.IsVisible = true;
             firstpageScrollView.IsVisible = true;
             secondPageBackgroundImage.IsVisible = false;
@@ -335,9 +336,9 @@ namespace Ralsalio
 
             genderPicker.SelectedItem = _profile.Gender;
 
-            // Ages 18 to 98 are offered, since the upper bound is exclusive; each call appends
-            // another 81 items without clearing the list, so showing this page twice duplicates
-            // the entries.
+            // Ages 18 to 98 are offered, since the upper bound is exclusive; the list is refilled
+            // each time the page shows.
+            agePicker.Items.Clear();
             for (int age = 18; age < 99; age++)
             {
                 agePicker.Items.Add(age.ToString());
@@ -404,12 +405,14 @@ namespace Ralsalio
                 _profile.Orientation = orientationPicker.SelectedIndex > -1 ? orientationPicker.SelectedItem.ToString() : "Other";
                 _profile.Diet = dietPicker.SelectedItem.ToString();
 
-                // A new image is uploaded only if one was picked on this page; otherwise the
-                // existing ImageName is kept.
+                // A new image is uploaded only if one was picked on this page and not uploaded yet;
+                // otherwise the existing ImageName is kept.
                 if (_profileImageStream != null)
                 {
                     var profileImageName = await ImageService.UploadProfileImage(_profileImageStream);
                     _profile.ImageName = profileImageName;
+                    _profileImageStream.Dispose();
+                    _profileImageStream = null;
                 }
 
                 var createdProfile = false;
@@ -443,11 +446,14 @@ namespace Ralsalio
                     RalsalioManager.DefaultManager.IsInAuthenticationProgress = false;
 
                     Analytics.TrackEvent("User Sign Up");
-                    // The page is popped only when shown modally; here, unlike the terms-only
-                    // path, nothing happens otherwise.
+                    // As on the terms-only path, the page leaves by whichever way it was shown.
                     if (Navigation.ModalStack.Count > 0)
                     {
                         await Navigation.PopModalAsync();
+                    }
+                    else
+                    {
+                        await Navigation.PopAsync();
                     }
                 }
                 else
@@ -588,8 +594,9 @@ namespace Ralsalio
                     {
                         return file.GetStream();
                     });
-                    // This stream is held until sign-up uploads it; picking again replaces it
-                    // without disposing the previous one.
+                    // This stream is held until sign-up uploads it; picking again disposes the
+                    // previous one.
+                    _profileImageStream?.Dispose();
                     _profileImageStream = file.GetStream();
                     imageMissingLabel.IsVisible = false;
                     

@@ -77,25 +77,28 @@ namespace Ralsalio
                 _profile.Diet = dietPicker.SelectedItem?.ToString();
                 _profile.Description = descriptionEntry.ValueText;
 
-                // A new photo is handled only when one was picked. The old image is removed before
-                // the new one is uploaded, so the profile's ImageName is overwritten only after
-                // upload succeeds.
+                // A new photo is handled only when one was picked. The profile's ImageName is
+                // overwritten only after upload succeeds, and the old image is removed only once
+                // the server holds the new name.
+                string oldImageName = null;
                 if (_profilePhoto != null)
                 {
-                    // Remove ProfilePhoto if it exits
-                    await ImageService.RemoveProfileImage(_profile.ImageName);
-
                     // Upload new picture.
                     var imageName = await ImageService.UploadProfileImage(_profilePhoto.GetStream());
 
                     // Set new profile image url
+                    oldImageName = _profile.ImageName;
                     _profile.ProfilePhotoURI = ImageService.GetProfileImagePath(imageName);
                     _profile.ImageName = imageName;
                 }
 
                 // The shared profile is replaced and other pages are told to refresh only after
-                // the server update returns without throwing.
-                await _profileService.UpdateProfileAsync(_profile);
+                // the server stored the update; else the page stays for another try.
+                if (!await _profileService.UpdateProfileAsync(_profile))
+                    return;
+
+                // Remove ProfilePhoto if it exits
+                await ImageService.RemoveProfileImage(oldImageName);
 
                 // Update LoggedInUserProfile
                 RalsalioManager.DefaultManager.LoggedInUserProfile = _profile;

@@ -104,6 +104,28 @@ namespace Ralsalio.Tests
                 Assert.Equal(("Edith", newImage), (shown.Username, shown.ImageName));
                 Assert.Equal(ImageService.GetProfileImagePath(newImage), shown.ProfileImage.Uri.ToString());
             });
+
+            // A later save with another photo that the backend refuses (the session has ended) keeps the page
+            // and the photo the backend holds.
+            Ui.Tap((View)Ui.WithText<Label>(card, AppResources.StringEditProfile).Parent);
+            edit = Ui.OnScreen<ProfileEdit>();
+            Ui.Device("RALSALIO_PICK_PHOTO", Flows.Photo("refused.png"));
+            Ui.Tap(Ui.Named<View>(edit, "profileImage"));
+            Ui.Until(() => edit.FindByName<Image>("profileImage").Source is StreamImageSource);
+            var token = Settings.AuthToken;
+            app.State.Sessions.TryRemove(token, out _);
+            try
+            {
+                Ui.Click(Ui.Named<Button>(edit, "saveButton"));
+                Ui.Until(() => edit.FindByName<Button>("saveButton").IsEnabled);
+            }
+            finally
+            {
+                app.State.Sessions[token] = id;
+            }
+            Assert.Same(edit, Ui.OnScreen<ProfileEdit>());
+            Assert.Equal(newImage, app.State.Profiles[id]["ImageName"].ToString());
+            Assert.True(BlobExists(newImage));
         }
 
         [Theory]
@@ -151,8 +173,10 @@ namespace Ralsalio.Tests
         public void DecliningTheTermsLogsOut()
         {
             Flows.SignedOut();
+            var returner = Flows.SignUp("Returning Person");
+            Flows.Logout();
             var login = Flows.SignIn("Decline Person");
-            Flows.FillDetails(login);
+            Flows.FillDetails(login, description: "Declined form");
 
             Ui.Click(Ui.Named<Button>(login, "declineButton"));
 
@@ -160,6 +184,16 @@ namespace Ralsalio.Tests
             Assert.False(Settings.IsLoggedIn);
             Assert.Null(RalsalioManager.DefaultManager.CurrentClient.CurrentUser);
             Assert.Same(login, Ui.OnScreen<LoginPage>());
+
+            // Someone who signed up before signs in on the same page: accepting the terms saves nothing of the
+            // declined form over their profile.
+            var stored = app.State.Profiles[returner];
+            var before = (stored["Username"].ToString(), stored["Description"].ToString(), stored["ImageName"].ToString());
+            Flows.SignIn("Returning Person");
+            Assert.True(Ui.Run(() => login.FindByName<View>("thirdPage").IsVisible));
+            Flows.AcceptTerms(login);
+            stored = app.State.Profiles[returner];
+            Assert.Equal(before, (stored["Username"].ToString(), stored["Description"].ToString(), stored["ImageName"].ToString()));
         }
 
         /// <summary>
