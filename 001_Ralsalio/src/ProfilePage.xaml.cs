@@ -19,6 +19,7 @@ namespace Ralsalio
         private const int AnimationDuration = 10500;
 
         bool _animate;
+        Task _animation;
 
         string _toUserId;
 
@@ -144,10 +145,12 @@ namespace Ralsalio
             this.Content = null;
             this.Content = content;
 
-            // The loop in AnimateIn runs until OnDisappearing clears this flag. The task is
-            // deliberately not awaited.
+            // The loop in AnimateIn runs until OnDisappearing clears this flag; a loop that has not
+            // yet seen it cleared goes on, so no second one starts. The task is deliberately not
+            // awaited.
             _animate = true;
-            UXDivers.Artina.Shared.TaskExtensions.Forget(AnimateIn());
+            if (_animation == null || _animation.IsCompleted)
+                UXDivers.Artina.Shared.TaskExtensions.Forget(_animation = AnimateIn());
         }
 
         protected override void OnDisappearing()

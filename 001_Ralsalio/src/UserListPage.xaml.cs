@@ -134,6 +134,7 @@ namespace Ralsalio
                         // With a cached list and no forced pull, the view model is asked to load
                         // without a position.
                         _usersCount = await ((UserListViewModel)BindingContext).LoadUsersAsync(null, false);
+                        _loadedUsersFirstTime = _usersCount > 0 ? true : false;
                     }
                     else
                     {
@@ -174,12 +175,12 @@ namespace Ralsalio
                                 // it runs even when no last known position exists.
                                 Position currentLocation = await SetUserLocationAsync();
 
-                                // Reloads only when the current fix differs from the last known
-                                // one. When there was no last known position, the list is not
-                                // loaded from the current fix here.
-                                if (currentLocation != null && lastKnownLocation != null && (lastKnownLocation.Longitude != currentLocation.Longitude || lastKnownLocation.Latitude != currentLocation.Latitude))
+                                // Loads from the current fix when there was no last known
+                                // position or when the fix differs from it.
+                                if (currentLocation != null && (lastKnownLocation == null || lastKnownLocation.Longitude != currentLocation.Longitude || lastKnownLocation.Latitude != currentLocation.Latitude))
                                 {
                                     _usersCount = await ((UserListViewModel)BindingContext).LoadUsersAsync(currentLocation, true);
+                                    _loadedUsersFirstTime = _usersCount > 0 ? true : false;
                                 }
 
                                 // The count reported is from the latest load; it stays 0 if

@@ -129,30 +129,37 @@ namespace Ralsalio
         public async Task<int> LoadUsersAsync(Position position, bool forcePull)
         {
             IsBusy = true;
-            if (!forcePull && RalsalioManager.DefaultManager.UsersList.Any())
+            try
             {
-                Users = RalsalioManager.DefaultManager.UsersList;
-            }
-            else
-            {
-                if (position == null)
+                if (!forcePull && RalsalioManager.DefaultManager.UsersList.Any())
                 {
-                    var locator = CrossGeolocator.Current;
-                    position = await locator.GetPositionAsync(TimeSpan.FromSeconds(30));
+                    Users = RalsalioManager.DefaultManager.UsersList;
+                }
+                else
+                {
                     if (position == null)
                     {
-                        position = await locator.GetLastKnownLocationAsync();
+                        var locator = CrossGeolocator.Current;
+                        position = await locator.GetPositionAsync(TimeSpan.FromSeconds(30));
+                        if (position == null)
+                        {
+                            position = await locator.GetLastKnownLocationAsync();
+                        }
                     }
+                    var (users, profiles) = await _profileService.GetAllNearbyProfilesAsync(position);
+                    // Unlike the refresh command, this does not update DashboardUsers.
+                    RalsalioManager.DefaultManager.UsersList = Users = users;
+                    RalsalioManager.DefaultManager.AllProfilesList = profiles;
                 }
-                var (users, profiles) = await _profileService.GetAllNearbyProfilesAsync(position);
-                // Unlike the refresh command, this does not update DashboardUsers.
-                RalsalioManager.DefaultManager.UsersList = Users = users;
-                RalsalioManager.DefaultManager.AllProfilesList = profiles;
-            }
-            NotifyPropertyChanged(nameof(Users));
+                NotifyPropertyChanged(nameof(Users));
 
-            IsBusy = false;
-            return Users.Count();
+                return Users.Count();
+            }
+            finally
+            {
+                // Reset on every path, so a failed load does not keep the refresh command disabled.
+                IsBusy = false;
+            }
         }
 
         public async Task ReloadUsers()

@@ -342,6 +342,10 @@ namespace Ralsalio.Tests
             // An empty cache loads at the given position, 4 degrees from Gil: only the person.
             Assert.Equal(1, Load(new List<User>(), new Position { Latitude = lat - 4, Longitude = Lon }, false));
             Assert.Equal(me, vm.Users.Single().Id);
+            // A forced load fails while the device's location is off; the list can be refreshed after it.
+            Ui.Device("RALSALIO_DEVICE_POSITION", "");
+            Assert.Throws<GeolocationException>(() => Load(cached, null, true));
+            Assert.True(Ui.Run(() => vm.RefreshCommand.CanExecute()));
         }
     }
 }
