@@ -62,7 +62,7 @@ namespace Ralsalio.Droid
                 // A random request code keeps each PendingIntent distinct, so one notification's
                 // extras don't overwrite another's.
                 int pendingIntentId = random.Next();
-                var pendingIntent = PendingIntent.GetActivity(Android.App.Application.Context, pendingIntentId, intent, PendingIntentFlags.OneShot);
+                var pendingIntent = PendingIntent.GetActivity(Android.App.Application.Context, pendingIntentId, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
                 notificationBuilder.SetContentIntent(pendingIntent);
             }
 			NotificationManager notificationManager = NotificationManager.FromContext(Android.App.Application.Context);

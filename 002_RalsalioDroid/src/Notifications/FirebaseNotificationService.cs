@@ -76,9 +76,9 @@ namespace Ralsalio.Droid.Notifications
                     intent.PutExtra("senderId", senderId);
                     // A random request code keeps each PendingIntent distinct, so a newer one does
                     // not overwrite the sender extra of an earlier one; OneShot allows a single
-                    // use.
+                    // use, and Immutable is the mutability that Android 12 and later require.
                     var uniqueId = new Random().Next();
-                    var pendingIntent = PendingIntent.GetActivity(this, uniqueId, intent, PendingIntentFlags.OneShot);
+                    var pendingIntent = PendingIntent.GetActivity(this, uniqueId, intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
                     notificationBuilder.SetContentIntent(pendingIntent);
                 }
 

@@ -157,7 +157,8 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags
     {
-        OneShot = 0x40000000
+        OneShot = 0x40000000,
+        Immutable = 0x04000000
     }
 
     public sealed class PendingIntent
