@@ -294,7 +294,8 @@ namespace Ralsalio
 
         private async Task<string> UploadMessageToBlob()
         {
-            // From the start, as a retry after a send that was not delivered uploads the same photo again.
+            // From the start, as a retry after a send that was not delivered uploads the same
+            // photo again.
             ImageStream.Position = 0;
             return await ImageService.UploadMessageImage(ImageStream);
         }
