@@ -6,7 +6,7 @@ namespace Ralsalio
 {
 	public partial class ChatLeftMessageItemTemplate : ContentView
 	{
-		bool _processingTag;
+		bool _processingTap;
 		public ChatLeftMessageItemTemplate()
 		{
 			InitializeComponent ();
@@ -20,9 +20,9 @@ namespace Ralsalio
 				// Null unless the user is among the dashboard users.
 				var userDistance = RalsalioManager.DefaultManager.DashboardUsers.FirstOrDefault (d => d.Id == userId)?.Distance;
 				// Ignores repeat taps while navigation runs, so the profile isn't pushed twice.
-				if (_processingTag)
+				if (_processingTap)
 					return;
-				_processingTag = true;
+				_processingTap = true;
 				try
 				{
 					await ChatMessagesListPage.NavigateToUser(userId, userDistance.HasValue ? userDistance.ToString() : null, ((Xamarin.Forms.Application.Current.MainPage as Xamarin.Forms.MasterDetailPage).Detail as Xamarin.Forms.NavigationPage).Navigation);
@@ -30,7 +30,7 @@ namespace Ralsalio
 				finally
 				{
 					// Cleared even if navigation throws, so later taps still work.
-					_processingTag = false;
+					_processingTap = false;
 				}
 			}
 		}

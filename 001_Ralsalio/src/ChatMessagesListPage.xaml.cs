@@ -32,14 +32,14 @@ namespace Ralsalio
 
             // Avatar is cached for 5 days. The Uri constructor throws on a null or malformed
             // address.
-            var loggedInAvatarUrl = new UriImageSource()
+            var loggedInAvatar = new UriImageSource()
             {
                 CachingEnabled = true,
                 CacheValidity = new TimeSpan(5, 0, 0, 0),
                 Uri = new Uri(loggedInAvatarURI)
             };
 
-            var loggedInUser = new ChatUser(loggedInUserName, loggedInAvatarUrl, loggedInUserId);
+            var loggedInUser = new ChatUser(loggedInUserName, loggedInAvatar, loggedInUserId);
             using (ILifetimeScope scope = AppContainer.Container.BeginLifetimeScope())
             {
                 ChatViewModel.Factory resolver = scope.Resolve<ChatViewModel.Factory>();

@@ -9,7 +9,7 @@ namespace Ralsalio
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatRightMessageItemTemplate : ContentView
     {
-        private bool _processingTag;
+        private bool _processingTap;
         public ChatRightMessageItemTemplate()
         {
             InitializeComponent();
@@ -24,13 +24,13 @@ namespace Ralsalio
                 double? distance = RalsalioManager.DefaultManager.DashboardUsers.FirstOrDefault(d => d.Id == userId)?.Distance;
                 // Ignores taps while an earlier navigation is still awaited, so repeated taps open
                 // the profile only once.
-                if (_processingTag)
+                if (_processingTap)
                 {
                     return;
                 }
                 else
                 {
-                    _processingTag = true;
+                    _processingTap = true;
                     try
                     {
                         var navigation = ((Application.Current.MainPage as MasterDetailPage).Detail as NavigationPage).Navigation;
@@ -39,7 +39,7 @@ namespace Ralsalio
                     finally
                     {
                         // Reset in finally so a failed navigation does not block later taps.
-                        _processingTag = false;
+                        _processingTap = false;
                     }
                 }
             }

@@ -84,12 +84,12 @@ namespace Ralsalio
                 await ((UserListViewModel)BindingContext).ReloadUsers();
             });
 
-            ((UserListViewModel)BindingContext).PropertyChanged += DashboardWithImagesPage_PropertyChanged;
+            ((UserListViewModel)BindingContext).PropertyChanged += UserListViewModel_PropertyChanged;
             DeviceDisplay.MainDisplayInfoChanged += UpdateUserListItemsLayout;
 
         }
 
-        private void DashboardWithImagesPage_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void UserListViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "Users")
             {
