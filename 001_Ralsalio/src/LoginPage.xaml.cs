@@ -409,8 +409,7 @@ namespace Ralsalio
                 // otherwise the existing ImageName is kept.
                 if (_profileImageStream != null)
                 {
-                    var profileImageName = await ImageService.UploadProfileImage(_profileImageStream);
-                    _profile.ImageName = profileImageName;
+                    _profile.ImageName = await ImageService.UploadProfileImage(_profileImageStream);
                     _profileImageStream.Dispose();
                     _profileImageStream = null;
                 }
@@ -555,9 +554,7 @@ namespace Ralsalio
         async public void OnLoginStackTapped(object sender, EventArgs e)
         {
 
-            var loginPage = new LoginPage();
-
-            await Navigation.PushModalAsync(loginPage);
+            await Navigation.PushModalAsync(new LoginPage());
         }
 
         async void buttonImagePicker_Clicked(object sender, EventArgs e)

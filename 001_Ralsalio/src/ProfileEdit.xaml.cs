@@ -49,13 +49,12 @@ namespace Ralsalio
             orientationPicker.SelectedItem = _profile.Orientation;
             descriptionEntry.ValueText = _profile.Description;
             dietPicker.SelectedItem = _profile.Diet;
-            var profilePhotoURI = _profile.ProfilePhotoURI;
 
             // Only the bundled placeholder is swapped for the stored photo URI, so an image set
             // earlier is kept.
             if (profileImage.Source == null || (string)(profileImage.Source as FileImageSource) == "profile_generic.png")
             {
-                profileImage.Source = profilePhotoURI;
+                profileImage.Source = _profile.ProfilePhotoURI;
             }
         }
 
@@ -140,17 +139,15 @@ namespace Ralsalio
             {
                 if (photoStatus == PermissionStatus.Granted && storageReadStatus == PermissionStatus.Granted)
                 {
-                    Plugin.Media.Abstractions.MediaFile file = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions()
+                    // A cancelled pick returns null, which also clears any photo chosen earlier,
+                    // so Save then keeps the existing image.
+                    _profilePhoto = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions()
                     {
                         PhotoSize = Plugin.Media.Abstractions.PhotoSize.Medium,
                         CompressionQuality = 42,
                         SaveMetaData = false,
                         ModalPresentationStyle = Plugin.Media.Abstractions.MediaPickerModalPresentationStyle.OverFullScreen
                     });
-
-                    // A cancelled pick returns null, which also clears any photo chosen earlier,
-                    // so Save then keeps the existing image.
-                    _profilePhoto = file;
 
                     if (_profilePhoto == null)
                         return;

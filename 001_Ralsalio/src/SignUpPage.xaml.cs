@@ -59,8 +59,7 @@ namespace Ralsalio
             }
             else
             {
-                var LPage = new LoginPage("");
-                await Navigation.PushAsync(LPage);
+                await Navigation.PushAsync(new LoginPage(""));
             }
         }
 

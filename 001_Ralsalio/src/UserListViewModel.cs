@@ -170,9 +170,8 @@ namespace Ralsalio
                 {
                     var profileService = scope.Resolve<IProfileService>();
 
-                    var ralsalioManager = RalsalioManager.DefaultManager;
                     // The badge-updated list replaces both the manager's UsersList and Users.
-                    Users = ralsalioManager.UsersList = await profileService.UpdateBadgeText(RalsalioManager.DefaultManager.UsersList);
+                    Users = RalsalioManager.DefaultManager.UsersList = await profileService.UpdateBadgeText(RalsalioManager.DefaultManager.UsersList);
                 }
                 NotifyPropertyChanged(nameof(Users));
             }

@@ -29,8 +29,7 @@ namespace Ralsalio.Droid
             // exists yet; re-attaching reuses the existing view.
             if (e.NewElement != null && Control == null)
             {
-                var adView = CreateAdView();
-                SetNativeControl(adView);
+                SetNativeControl(CreateAdView());
             }
         }
 

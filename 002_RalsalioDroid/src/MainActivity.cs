@@ -82,7 +82,7 @@ namespace Ralsalio.Droid
 
             // Must run before LoadApplication so the shared app can register for push as it
             // starts.
-            App.Init((IRegisterForNotifications)this);
+            App.Init(this);
 
             Microsoft.WindowsAzure.MobileServices.CurrentPlatform.Init();
 
@@ -111,7 +111,7 @@ namespace Ralsalio.Droid
             GrialKit.NotifyConfigurationChanged(newConfig);
 
             // Only on API 19 and below is the activity recreated on a locale change.
-            if ((int)Android.OS.Build.VERSION.SdkInt <= 19)
+            if (Android.OS.Build.VERSION.SdkInt <= BuildVersionCodes.Kitkat)
             {
                 if (!_locale.Equals(newConfig.Locale))
                 {

@@ -25,8 +25,7 @@ namespace Ralsalio.Services
         {
             var storageAccount = CreateStorageAccountFromConnectionString(
                 Constants.StorageConnectionString);
-            var container = storageAccount.CreateCloudBlobClient().GetContainerReference(containerName);
-            return container;
+            return storageAccount.CreateCloudBlobClient().GetContainerReference(containerName);
         }
 
         /// <summary>
@@ -37,8 +36,7 @@ namespace Ralsalio.Services
         {
             try
             {
-                var account = CloudStorageAccount.Parse(storageConnectionString);
-                return account;
+                return CloudStorageAccount.Parse(storageConnectionString);
             }
             catch (FormatException)
             {

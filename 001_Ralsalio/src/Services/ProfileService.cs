@@ -357,8 +357,7 @@ namespace Ralsalio.Services
                     {
                         // The photo is downloaded synchronously and uploaded again, so the profile
                         // stores our own image name rather than the provider's URI.
-                        var imageName = await ImageService.UploadProfileImage(new MemoryStream(client.DownloadData(response.ImageUri)));
-                        userProfile.ImageName = imageName;
+                        userProfile.ImageName = await ImageService.UploadProfileImage(new MemoryStream(client.DownloadData(response.ImageUri)));
                     }
                 }
 

@@ -14,6 +14,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        Kitkat = 19,
         O = 26,
         R = 30
     }
