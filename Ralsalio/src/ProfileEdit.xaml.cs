@@ -72,7 +72,6 @@ namespace Ralsalio
                 _profile.Age = agePicker.SelectedItem != null ? Convert.ToInt32(agePicker.SelectedItem) : 0;
                 _profile.Gender = genderPicker.SelectedItem?.ToString();
                 _profile.Orientation = orientationPicker.SelectedItem?.ToString();
-                _profile.Id = _profile.Id;
                 _profile.Diet = dietPicker.SelectedItem?.ToString();
                 _profile.Description = descriptionEntry.ValueText;
 
