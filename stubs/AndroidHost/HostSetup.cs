@@ -1,4 +1,4 @@
-// The start: does the Android OS's part in starting the app and no more (DESIGN section 6). Shared by
+// The start: does the Android OS's part in starting the app and no more. Shared by
 // Program and the tests.
 using System;
 using System.Collections.Generic;

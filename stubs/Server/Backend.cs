@@ -1,5 +1,5 @@
 // Stand-in for the app's backend (an Azure Mobile App with custom APIs and push installations), in
-// memory (DESIGN.md section 3): /.auth/login/aad takes an id token that the sign-in service issued and
+// memory: /.auth/login/aad takes an id token that the sign-in service issued and
 // opens a session; every /api route and the push installations need its token in X-ZUMO-AUTH. Bodies
 // are JSON as the app's Newtonsoft writes them (C# property names), matched case-insensitively.
 using System.Globalization;

@@ -1,6 +1,6 @@
 // Stand-in for the app's chat hub (an ASP.NET SignalR 2 hub named "ChatHub" on the backend): the
-// SignalR 2 wire protocol that Microsoft.AspNet.SignalR.Client 2.4.2 speaks over server-sent events
-// (DESIGN.md section 5). A connection belongs to the backend user of its X-ZUMO-AUTH session token.
+// SignalR 2 wire protocol that Microsoft.AspNet.SignalR.Client 2.4.2 speaks over server-sent events.
+// A connection belongs to the backend user of its X-ZUMO-AUTH session token.
 // Client -> hub: Send(toUserId, message, imageName) answers whether it reached a live connection of
 // the recipient, and when it reached none the backend pushes it to the recipient's devices (message:
 // the text, or "Media" for a photo, as the app stores it; senderUserId); hub -> client:

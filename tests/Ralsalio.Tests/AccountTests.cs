@@ -1,4 +1,4 @@
-// Issue 7: editing one's profile with a new photo, deleting the account and logging out, through the app's
+// Editing one's profile with a new photo, deleting the account and logging out, through the app's
 // pages; and the rules they rest on: ImageService against azurite, LoginService.RemoveAccount and Logout.
 using System;
 using System.IO;

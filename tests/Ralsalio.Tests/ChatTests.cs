@@ -1,4 +1,4 @@
-// Issue 8: the chat (text and photos), receiving, and the conversation list, through the app's pages with
+// The chat (text and photos), receiving, and the conversation list, through the app's pages with
 // the other person as a second hub client; then the rules these jobs rest on.
 using System;
 using System.Collections.Concurrent;

@@ -1,4 +1,4 @@
-// Issue 6: the people nearby (UserListPage), the profile cards (CarouselPage), the profile page, block and
+// The people nearby (UserListPage), the profile cards (CarouselPage), the profile page, block and
 // report, and the rules they rest on (the backend's GetUsers, ProfileService's tiles, CarouselViewModel,
 // UserListViewModel). The other people are seeded in the backend; each test lives at its own latitude on
 // longitude -150, ten degrees from the others, so no test sees another's people.

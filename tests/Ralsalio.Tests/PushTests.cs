@@ -1,4 +1,4 @@
-// Issue 9: push notifications in the Android head, as the start joins it: FCM's token and the device's
+// Push notifications in the Android head, as the start joins it: FCM's token and the device's
 // registration on the backend, FCM messages and chat messages while the app sleeps posting notifications
 // (tapped, one opens the sender's chat), and clearing them, a chat message to a device off the hub pushed to
 // it through the backend and FCM; then the rules they rest on (the notification's intent, registration only

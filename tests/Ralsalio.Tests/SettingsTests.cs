@@ -1,4 +1,4 @@
-// Issue 9: the filter settings, the main menu and its pages, the theme and share, through the app's pages as
+// The filter settings, the main menu and its pages, the theme and share, through the app's pages as
 // the start joins them; then the rules they rest on (Setting.Equals, saving only on a change, SettingsService).
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 5: sign in and sign up through LoginPage against the stand-in servers, and the rules the sign-in
+// Sign in and sign up through LoginPage against the stand-in servers, and the rules the sign-in
 // rests on (claims, login payload, required profile details, filter settings, AuthenticationProvider).
 using System.Buffers.Text;
 using System.IO;
